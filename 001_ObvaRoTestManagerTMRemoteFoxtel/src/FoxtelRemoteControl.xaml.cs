@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ObvaRo.TestManager.Core.Exceptions;
 using ObvaRo.TestManager.Core.Logging;
 using ObvaRo.TestManager.TMRemoteControlBase;
 using ObvaRo.TestManager.TMRemoteControlBase.Wpf;

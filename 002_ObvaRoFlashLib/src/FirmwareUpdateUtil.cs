@@ -23,6 +23,11 @@ namespace ObvaRo.FlashLib
         
         private static bool installComplete = false;
 
+        /// <summary>
+        /// Where firmware files are downloaded from.
+        /// </summary>
+        public static string DownloadBaseUrl { get; set; } = "http://www.vendor.example/downloads/firmware";
+
         public static Flash.FlashInfo GetFlashInfo(LocationInfo locInfo, bool isModule, int? moduleId)
         {
             var moduleTarget = new ModuleTarget { IsTarget = isModule, ModuleId = moduleId };
@@ -161,7 +166,7 @@ namespace ObvaRo.FlashLib
         {            
             string fileNameCandidate = GetFirmwareFileName(selFwInfo, extension, productId, isSecondary) + ".zip";
 
-            string baseUrl = "http://www.vendor.example/downloads/firmware";
+            string baseUrl = DownloadBaseUrl;
             // Files are all on server root.
             string tempFilePath = Path.GetTempPath();
             string fileFullName = tempFilePath + fileNameCandidate;

@@ -40,6 +40,8 @@ namespace ObvaRo.FlashLib
             SST_26F064b = 103,
 
             TI_TIVA = 108,
+
+            fiManufacturerSpecific = 255,
         }
         
         public const string flashLibTraceCategory = "FLASHLIB-COMMAND";

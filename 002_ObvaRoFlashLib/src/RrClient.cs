@@ -179,5 +179,13 @@ namespace ObvaRo.FlashLib
 
          return response;
       }
+
+      /// <summary>
+      /// Restarts the target, into its factory image when asked; true when the target accepted.
+      /// </summary>
+      public bool SoftReset(bool factory)
+      {
+         return this.Write(NativeMessageType.SoftReset, new[] { (byte)(factory ? 1 : 0) }).Status == (int)FlashLibResult.Message.Success;
+      }
    }
 }

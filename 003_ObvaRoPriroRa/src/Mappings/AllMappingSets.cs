@@ -202,6 +202,21 @@ namespace ObvaRo.PriroRa.Mappings
             this.OnDataChanged();
         }
         
+        /// <summary>
+        /// Keeps all mapping sets, the signal database in each and the macros in one XML file.
+        /// </summary>
+        public void Save( String fileName )
+        {
+            using ( var writer = new System.IO.StreamWriter( fileName ) )
+                new XmlSerializer( typeof( AllMappingSets ) ).Serialize( writer, this );
+        }
+
+        public static AllMappingSets Load( String fileName )
+        {
+            using ( var reader = new System.IO.StreamReader( fileName ) )
+                return (AllMappingSets) new XmlSerializer( typeof( AllMappingSets ) ).Deserialize( reader );
+        }
+
         private void mappingSet_DataChanged( object sender, EventArgs e )
         {
             this.OnDataChanged();

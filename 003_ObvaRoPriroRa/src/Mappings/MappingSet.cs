@@ -4,6 +4,7 @@ using System.Linq;
 using ObvaRo.AVDeviceMngmt;
 using ObvaRo.AVDeviceMngmt.Decode.Decoders.XMP1;
 using ObvaRo.PriroRa.Mappings.Actions;
+using Action = ObvaRo.PriroRa.Mappings.Actions.Action;
 using ObvaRo.IR;
 
 namespace ObvaRo.PriroRa.Mappings

@@ -1,6 +1,6 @@
 using System;
 using ObvaRo.Config;
-using ObvaRo.Macro.MacroQueue;
+using static ObvaRo.Macro.MacroQueue;
 using ObvaRo.ObvaRo3;
 using ObvaRo.ObvaRo4;
 

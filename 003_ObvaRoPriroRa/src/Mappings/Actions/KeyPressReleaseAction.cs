@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Threading;
 using ObvaRo.AVDeviceMngmt;
-using ObvaRo.PriroRa.Normalising;
 
 namespace ObvaRo.PriroRa.Mappings.Actions
 {
