@@ -71,15 +71,14 @@ namespace ObvaRo.PriroRa.ObvaRo {
                     RRUtil.FindRedRats((LocationInfo.ObvaRoType)292); // do lookup-free search
                 } else {
                     // The lookup runs on a background thread while the modal dialog blocks this
-                    // thread. The thread closes the dialog when it finishes.
-                    new System.Threading.Thread(DoObvaRoLookup)
+                    // thread. The thread starts once the dialog is shown and closes it when it
+                    // finishes.
+                    this.searchDlg = new ObvaRoSearchDialog {Icon = this.priroRa.Icon};
+                    this.searchDlg.Shown += (s, e) => new System.Threading.Thread(DoObvaRoLookup)
                                         {
                                             Name = "ObvaRo Lookup Thread",
                                             IsBackground = true
                                         }.Start();
-                    // searchDlg must be assigned before the lookup thread reaches its finally
-                    // block, otherwise Close hits a null reference.
-                    this.searchDlg = new ObvaRoSearchDialog {Icon = this.priroRa.Icon};
                     this.searchDlg.ShowDialog();
                 }
                 // The menu is rebuilt from the results, whichever branch ran.
