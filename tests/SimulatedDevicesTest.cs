@@ -14,6 +14,7 @@ namespace ObvaRo.Tests
     {
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "obvaro-tests-" + Guid.NewGuid().ToString("N"));
         public static readonly string SignalsFile = Path.Combine(Folder, "signals.txt");
+        public static readonly string InputSignals = Path.Combine(Folder, "input1.txt");
         public static readonly string User32Log = Path.Combine(Folder, "user32.log");
         public static readonly string OutputLog = Path.Combine(Folder, "output.log");
 
@@ -27,9 +28,10 @@ namespace ObvaRo.Tests
                 "irnetbox box4 ip=127.0.0.2 mk=4 flashid=999",
                 "xmos adaptor1 device=XMOS-1 modules=1 summary=old",
                 "rrx x1 version=1.2.0 summary=binary",
-                "rr3 input1",
+                "rr3 input1 signals=" + InputSignals,
             });
             File.WriteAllText(SignalsFile, "");
+            File.WriteAllText(InputSignals, "");
             Environment.SetEnvironmentVariable("OBVARO_DEVICES", devices);
             Environment.SetEnvironmentVariable("OBVARO_SIGNALS", SignalsFile);
             Environment.SetEnvironmentVariable("OBVARO_SETTINGS", Path.Combine(Folder, "settings"));

@@ -300,6 +300,8 @@ namespace ObvaRo.PriroRa {
         }
 
         protected void ShowOptions() {
+            var device = obvaRoManager.DefaultObvaRo;
+            Options.LoadRRParams(OptionsKey, device != null ? device.GetObvaRo() as IObvaRo3 : null);
             using (var dialog = new OptionsDialog(Options, obvaRoManager.DefaultObvaRo)) {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                     ApplyMouseOptions();

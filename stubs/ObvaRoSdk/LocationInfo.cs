@@ -2,7 +2,8 @@
 // Which devices exist is read from the file named by OBVARO_DEVICES, one device a line:
 //   kind name [key=value ...]   kind: irnetbox | xmos | rrx | rr3
 // keys: ip (irnetbox), mk=3|4 (irnetbox), device (xmos), flashid, version, summary=json|binary|old,
-// modules (how many plug-in modules it hosts), ti (a module's two firmware bytes in hex).
+// modules (how many plug-in modules it hosts), ti (a module's two firmware bytes in hex), signals (the
+// file of signals an input device receives, instead of OBVARO_SIGNALS).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,6 @@
 // Stand-in for the maker's device SDK: a simulated input device. While its detector is enabled it
-// raises RCDetectorSignalIn for each line of the file named by OBVARO_SIGNALS, from the start of the
-// file and then for each line appended to it: a signal's data in hex, "xmp1 REG KEY [MODIFIERS]" for
+// raises RCDetectorSignalIn for each line of the file named by its signals option or else by
+// OBVARO_SIGNALS, from the start of the file and then for each line appended to it: a signal's data in hex, "xmp1 REG KEY [MODIFIERS]" for
 // an XMP-1 key, or "timeout" for an acquisition timeout.
 using System;
 using System.IO;
@@ -88,7 +88,9 @@ namespace ObvaRo.ObvaRo3
 
         private void Feed()
         {
-            var file = Environment.GetEnvironmentVariable("OBVARO_SIGNALS");
+            string file;
+            if (!LocationInformation.Options.TryGetValue("signals", out file))
+                file = Environment.GetEnvironmentVariable("OBVARO_SIGNALS");
             while (true)
             {
                 Thread.Sleep(200);
