@@ -37,6 +37,10 @@ namespace ObvaRo.Tests
             Environment.SetEnvironmentVariable("OBVARO_SETTINGS", Path.Combine(Folder, "settings"));
             Environment.SetEnvironmentVariable("OBVARO_USER32_LOG", User32Log);
             Environment.SetEnvironmentVariable("OBVARO_OUTPUT", OutputLog);
+            // PriroRa lists the action kinds of every assembly loaded at its first call. Here the
+            // remotes' plug-in API shares the process and its WPF types can't load under Mono, so
+            // the list is made before any test loads it (RemoteWindow keeps it out of discovery).
+            ObvaRo.PriroRa.Mappings.Actions.Action.GetActionTypes();
         }
 
         /// <summary>
