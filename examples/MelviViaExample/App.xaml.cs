@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MelviViaExample
+{
+    public partial class App : Application
+    {
+    }
+}
