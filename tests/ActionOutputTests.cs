@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using ObvaRo.IR;
 using ObvaRo.PriroRa.Mappings.Actions;
 using ObvaRo.PriroRa.Mappings.Actions.VariableTime;
 using Xunit;

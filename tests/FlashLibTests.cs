@@ -1,15 +1,12 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 using ObvaRo.FlashLib;
 using ObvaRo.FlashLib.FirmwareService;
 using ObvaRo.ObvaRo4.StreamIO;
 using ObvaRo.ObvaRo4.StreamIO.IP;
-using ObvaRo.ObvaRo4.StreamIO.X;
 using Xunit;
 
 namespace ObvaRo.Tests

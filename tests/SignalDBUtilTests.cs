@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ObvaRo.AVDeviceMngmt;
 using ObvaRo.Config;
 using ObvaRo.IR;
 using ObvaRo.ObvaRo3;

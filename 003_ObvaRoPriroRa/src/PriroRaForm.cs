@@ -280,7 +280,7 @@ namespace ObvaRo.PriroRa {
         /// <summary>
         /// Adds a mapping set and makes it the default.
         /// </summary>
-        public void NewMappingSet(string name) {
+        protected void NewMappingSet(string name) {
             if (name == null)
                 return;
             try {

@@ -41,7 +41,6 @@ namespace ObvaRo.AVDeviceMngmt
         public enum AVDeviceType
         {
             ObvaRo3,
-            Other,
         }
 
         public AVDevice()
