@@ -92,16 +92,16 @@ namespace ObvaRo.Tests
         public void AcceleratingActionRepeatsFasterWhileHeld()
         {
             ReadNew(User32Log, 0);
-            var action = new AcceleratingAction { Action = new KeyAction { Key = KeyAction.VK_CODE.b }, InitialRepeatPeriod = 100, RepeatPeriodReduction = 40, MinimumRepeatPeriod = 20, EndOfButtonPressTimeout = 150 };
+            var action = new AcceleratingAction { Action = new KeyAction { Key = KeyAction.VK_CODE.b }, InitialRepeatPeriod = 100, RepeatPeriodReduction = 40, MinimumRepeatPeriod = 50, EndOfButtonPressTimeout = 150 };
             for (int i = 0; i < 8; i++)
             {
                 action.DoAction();
                 Thread.Sleep(50);
             }
             Thread.Sleep(300);
-            // Once at once, then after 100, 60, 20, 20... ms until the press ends.
+            // Once at once, then after 100, 60, 50, 50... ms until the press ends.
             var presses = ReadNew(User32Log, 2).Count(l => l.EndsWith("down"));
-            Assert.InRange(presses, 8, 20);
+            Assert.InRange(presses, 6, 16);
         }
 
         [Fact]
