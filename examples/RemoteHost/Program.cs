@@ -30,8 +30,9 @@ namespace RemoteHost
                 WpfHost.ShowFoxtel();
                 return 0;
             }
-            var type = Remotes().Where(r => r.Key == args[0]).Select(r => r.Value)
-                .FirstOrDefault() ?? typeof(TMSkyRemote).Assembly.GetType(args[0]) ?? typeof(TMSkyRemote).Assembly.GetTypes().FirstOrDefault(t => t.Name == args[0]);
+            Type type;
+            if (!Remotes().TryGetValue(args[0], out type))
+                type = typeof(TMSkyRemote).Assembly.GetTypes().FirstOrDefault(t => t.Name == args[0] && typeof(TMFormRemote).IsAssignableFrom(t));
             if (type == null)
             {
                 Console.WriteLine("No remote named {0}.", args[0]);
