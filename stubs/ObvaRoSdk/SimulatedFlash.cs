@@ -35,11 +35,11 @@ namespace ObvaRo.ObvaRo4.StreamIO
                 ModuleDetails = new[] { byte.Parse(value.Substring(0, 2), NumberStyles.HexNumber), byte.Parse(value.Substring(2, 2), NumberStyles.HexNumber) };
         }
 
-        public int FlashId { get; set; }
-        public string FirmwareVersion { get; set; }
+        public int FlashId { get; private set; }
+        public string FirmwareVersion { get; private set; }
         /// <summary>json: answers the JSON summary; binary: answers it with the binary layout; old: doesn't know it.</summary>
-        public string Summary { get; set; }
-        public byte[] ModuleDetails { get; set; }
+        public string Summary { get; private set; }
+        public byte[] ModuleDetails { get; private set; }
         public byte[] DataPartition { get; private set; } = new byte[0];
         public string ConfigArea { get; private set; } = "";
         public byte[] WebData { get; private set; } = new byte[0];
