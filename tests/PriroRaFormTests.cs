@@ -7,6 +7,7 @@ using ObvaRo.PriroRa;
 using ObvaRo.PriroRa.MappingEditors;
 using ObvaRo.PriroRa.Mappings;
 using ObvaRo.PriroRa.Mappings.Actions;
+using ObvaRo.PriroRa.Mappings.Actions.VariableTime;
 using ObvaRo.PriroRa.Options;
 using Xunit;
 
@@ -45,6 +46,36 @@ namespace ObvaRo.Tests
         private static MenuItem DeviceItem(PriroRaForm form, string name)
         {
             return form.Menu.MenuItems[0].MenuItems.OfType<ObvaRoMenuItem>().First(i => i.LocationInfo.Name == name);
+        }
+
+        private static void Click(PriroRaForm form, string text)
+        {
+            form.Menu.MenuItems.Cast<MenuItem>().SelectMany(m => m.MenuItems.Cast<MenuItem>()).First(i => i.Text == text).PerformClick();
+        }
+
+        private static string LogText(PriroRaForm form)
+        {
+            return form.Controls.OfType<TextBox>().Single().Text;
+        }
+
+        /// <summary>
+        /// Learns the next signal fed to input1 with a Start Exe action that touches a file.
+        /// </summary>
+        private static void Learn(PriroRaForm form, string remote, string button, string line, string touched)
+        {
+            form.LearnMapping(remote, button);
+            var answered = false;
+            WhenShown<ActionEditor>(editor =>
+            {
+                answered = true;
+                editor.Controls.OfType<ComboBox>().Single().SelectedItem = "Start Exe";
+                var action = (StartExeAction)editor.EditedAction;
+                action.ExeFileName = "/usr/bin/touch";
+                action.ExeArgs = touched;
+                ((Button)editor.AcceptButton).PerformClick();
+            });
+            Feed(InputSignals, line);
+            Assert.True(Pump(() => answered));
         }
 
         private static void Map(PriroRaForm form, string button, string hex, PriroRa.Mappings.Actions.Action action)
@@ -102,22 +133,127 @@ namespace ObvaRo.Tests
                 form.Options.PostActionDelay = 75;
                 DeviceItem(form, "input1").PerformClick();
                 form.LearnMapping("Radio", "Play");
-                WhenShown<ActionEditor>(editor =>
-                {
-                    editor.Controls.OfType<ComboBox>().Single().SelectedItem = "Start Exe";
-                    var action = (StartExeAction)editor.EditedAction;
-                    action.ExeFileName = "/usr/bin/touch";
-                    action.ExeArgs = started;
-                    ((Button)editor.AcceptButton).PerformClick();
-                });
+                var cancelled = false;
+                WhenShown<ActionEditor>(editor => { cancelled = true; editor.Close(); });
                 Feed(InputSignals, "0102030405");
-                Assert.True(Pump(() => form.DefaultMappingSet.Mappings.Length == 1));
+                Assert.True(Pump(() => cancelled));
+                Assert.Null(form.DefaultMappingSet.SignalDB.GetAVDevice("Radio"));
+
+                Learn(form, "Radio", "Play", "0102030405", started);
+                Assert.Single(form.DefaultMappingSet.Mappings);
                 Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, ((ModulatedSignal)form.DefaultMappingSet.SignalDB.GetAVDevice("Radio").GetSignal("Play")).SigData);
                 Assert.Equal(75, form.DefaultMappingSet.Mappings[0].Action.PostActionDelay);
                 Feed(InputSignals, "0102030405");
                 Assert.True(Pump(() => File.Exists(started)));
+
+                var refused = false;
+                WhenShown<Form>(box => { refused = true; box.Close(); }, "Mapping Error");
+                form.LearnMapping("Radio", "Play");
+                Feed(InputSignals, "0102030406");
+                Assert.True(Pump(() => refused));
+                Assert.Single(form.DefaultMappingSet.SignalDB.GetAVDevice("Radio").Signals);
             });
             Assert.Single(AllMappingSets.Load(PriroRaForm.MappingsFile).GetMappingSet("Default").Mappings);
+        }
+
+        [Fact]
+        public void AnXmp1KeyIsLearntAsItsKeyAndRunsItsAction()
+        {
+            var started = Path.Combine(Folder, "xmp1.txt");
+            Run(form =>
+            {
+                DeviceItem(form, "input1").PerformClick();
+                Learn(form, "Keyboard", "F5", "xmp1 3 5", started);
+                var mapping = (XMP1Mapping)form.DefaultMappingSet.Mappings.Single();
+                Assert.Equal(new[] { 3, 5 }, new[] { mapping.RegNumber, mapping.KeyData });
+                Feed(InputSignals, "xmp1 3 5");
+                Assert.True(Pump(() => File.Exists(started)));
+            });
+        }
+
+        [Fact]
+        public void NewAndDeletedSetsAreShownAndSavedAsTheDefault()
+        {
+            Run(form =>
+            {
+                Map(form, "Power", "0E0E", new KeyAction());
+                WhenShown<Form>(prompt =>
+                {
+                    Assert.Contains(prompt.Controls.OfType<Label>(), l => l.Text == "New mapping set name:");
+                    prompt.Controls.OfType<TextBox>().Single().Text = "Films";
+                    ((Button)prompt.AcceptButton).PerformClick();
+                }, "New mapping set name:");
+                Click(form, "New mapping set...");
+                Assert.Equal("Films", AllMappingSets.Load(PriroRaForm.MappingsFile).DefaultMappingSet);
+                Assert.Empty(form.Controls.OfType<ListView>().Single().Items);
+
+                Click(form, "Delete mapping set");
+                Assert.Equal("Default", AllMappingSets.Load(PriroRaForm.MappingsFile).DefaultMappingSet);
+                Assert.Single(form.Controls.OfType<ListView>().Single().Items);
+
+                Click(form, "Delete mapping set");
+                form.LearnMapping("TV", "Mute");
+                Assert.Contains("No default mapping set", LogText(form));
+            });
+        }
+
+        [Fact]
+        public void AnXUnitsInputRunsActionsAndStaysOnAfterFindDevices()
+        {
+            var started = Path.Combine(Folder, "x1.txt");
+            Run(form =>
+            {
+                Map(form, "Eject", "5A5A5A", new StartExeAction("/usr/bin/touch", started) { PostActionDelay = 0 });
+                DeviceItem(form, "x1").PerformClick();
+                Feed(SignalsFile, "5A5A5A");
+                Assert.True(Pump(() => File.Exists(started)));
+                File.Delete(started);
+                Click(form, "Find devices");
+                Feed(SignalsFile, "5A5A5A");
+                Assert.True(Pump(() => File.Exists(started)));
+            });
+        }
+
+        [Fact]
+        public void TheActionEditorKeepsARefusedEditAndSetsAutomaticDelays()
+        {
+            Run(form =>
+            {
+                var overlapping = new VariableTimeAction();
+                overlapping.ActionTimePeriods.Add(new ActionTimePeriod { StartTime = 0, EndTime = 200, Action = new KeyAction() });
+                overlapping.ActionTimePeriods.Add(new ActionTimePeriod { StartTime = 100, EndTime = 300, Action = new KeyAction() });
+                Map(form, "Hold", "0F0F", overlapping);
+                form.Controls.OfType<ListView>().Single().Items[0].Selected = true;
+                var keptOpen = false;
+                WhenShown<ActionEditor>(editor =>
+                {
+                    WhenShown<Form>(box => box.Close(), "Action Error");
+                    ((Button)editor.AcceptButton).PerformClick();
+                    keptOpen = editor.DialogResult == DialogResult.None;
+                    editor.Controls.OfType<ComboBox>().Single().SelectedItem = "Audio Control";
+                    ((AudioAction)editor.EditedAction).AudioControlAction = AudioAction.AudioOps.MUTE;
+                    ((Button)editor.AcceptButton).PerformClick();
+                });
+                Click(form, "Edit action...");
+                Assert.True(keptOpen);
+                Assert.Equal(AudioAction.DEFAULT_MUTE_DELAY, form.DefaultMappingSet.Mappings.Single().Action.PostActionDelay);
+            });
+        }
+
+        [Fact]
+        public void TheProgramsConfigurationTracesWhatActionsDo()
+        {
+            var exe = typeof(PriroRaForm).Assembly.Location;
+            var domain = AppDomain.CreateDomain("PriroRa", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe), ConfigurationFile = exe + ".config" });
+            try
+            {
+                domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("traced", PriroRa.Mappings.Actions.Action.actionTraceSwitch.TraceInfo));
+                Assert.True((bool)domain.GetData("traced"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         [Fact]

@@ -6,8 +6,10 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ObvaRo.AVDeviceMngmt.Decode.Decoders.XMP1;
 using ObvaRo.IR;
 using ObvaRo.ObvaRo3;
+using ObvaRo.ObvaRo4.StreamIO.X;
 using ObvaRo.Util;
 using ObvaRo.PriroRa.MappingEditors;
 using ObvaRo.PriroRa.MappingListView;
@@ -101,7 +103,7 @@ namespace ObvaRo.PriroRa {
             base.OnLoad(e);
             obvaRoManager.FindRedRats();
             if (Options.EnableIROnStartup) {
-                var first = RRUtil.FindRedRatsNoLookup().FirstOrDefault(li => li.GetObvaRo() is IObvaRo3);
+                var first = RRUtil.FindRedRatsNoLookup().FirstOrDefault(li => InputOf(li) != null);
                 if (first != null)
                     SelectObvaRo(first);
             }
@@ -137,8 +139,27 @@ namespace ObvaRo.PriroRa {
                 obvaRoMenu.MenuItems.Add(item);
             }
             obvaRoMenu.MenuItems.Add("-");
-            obvaRoMenu.MenuItems.Add("Find devices", (s, e) => obvaRoManager.FindRedRats());
+            obvaRoMenu.MenuItems.Add("Find devices", (s, e) => FindDevices());
             obvaRoMenu.MenuItems.Add("Options...", (s, e) => ShowOptions());
+        }
+
+        /// <summary>
+        /// Searches again; the chosen device, when found again, is chosen again so that its input
+        /// stays on.
+        /// </summary>
+        protected void FindDevices() {
+            obvaRoManager.FindRedRats();
+            var chosen = RRUtil.FindRedRatsNoLookup().FirstOrDefault(li => li == obvaRoManager.DefaultObvaRo);
+            if (chosen != null)
+                SelectObvaRo(chosen);
+        }
+
+        /// <summary>
+        /// The signal input of a device: an X unit's comes through its ObvaRoX instance.
+        /// </summary>
+        protected static IObvaRo3 InputOf(LocationInfo li) {
+            var rr = li.GetObvaRo();
+            return (rr is ObvaRoXUsbDevice ? ObvaRoX.GetInstance((ObvaRoXUsbDevice)rr) : rr) as IObvaRo3;
         }
 
         /// <summary>
@@ -151,7 +172,7 @@ namespace ObvaRo.PriroRa {
             }
             obvaRoManager.DefaultObvaRo = li;
             obvaRoManager.Connect(li);
-            input = li.GetObvaRo() as IObvaRo3;
+            input = InputOf(li);
             Options.LoadRRParams(OptionsKey, input);
             if (input != null) {
                 if (Options.SetRRParams) {
@@ -221,8 +242,12 @@ namespace ObvaRo.PriroRa {
         /// The next signal received is stored under these names and mapped to an action.
         /// </summary>
         public void LearnMapping(string remoteName, string buttonName) {
-            if (remoteName == null || buttonName == null || DefaultMappingSet == null)
+            if (remoteName == null || buttonName == null)
                 return;
+            if (DefaultMappingSet == null) {
+                Log("No default mapping set to learn into.");
+                return;
+            }
             learnRequest = new[] { remoteName, buttonName };
             Log("Press the button '" + buttonName + "' of remote '" + remoteName + "'.");
         }
@@ -234,13 +259,23 @@ namespace ObvaRo.PriroRa {
             signal.Name = learnRequest[1];
             learnRequest = null;
             var set = DefaultMappingSet;
-            set.AddSignal(remoteName, signal);
-            Log("Learnt " + remoteName + ": " + signal.Name + ".");
+            // An XMP-1 key is mapped by its decoded key, any other signal by the names given.
+            var xmp1Key = set.SignalDB.DecodeSignal(signal) as XMP1SignalKey;
+            if (xmp1Key == null && set.CheckForSignal(remoteName, signal)) {
+                MessageBox.Show(this, "Remote " + remoteName + " already has a button named " + signal.Name + ".", "Mapping Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
+            }
             using (var editor = new ActionEditor(null)) {
                 if (editor.ShowDialog(this) != DialogResult.OK || editor.EditedAction == null)
                     return;
+                var mapping = xmp1Key != null ? new XMP1Mapping(xmp1Key.RegNumber, xmp1Key.KeyData, xmp1Key.Modifiers)
+                                              : new Mapping { RemoteName = remoteName, RemoteButton = signal.Name };
+                mapping.Action = editor.EditedAction;
                 try {
-                    set.AddMapping(new Mapping { RemoteName = remoteName, RemoteButton = signal.Name, Action = editor.EditedAction });
+                    if (xmp1Key == null)
+                        set.AddSignal(remoteName, signal);
+                    set.AddMapping(mapping);
+                    Log("Learnt " + mapping.RemoteName + ": " + mapping.RemoteButton + ".");
                 } catch (Exception ex) {
                     MessageBox.Show(this, ex.Message, "Mapping Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
@@ -286,6 +321,7 @@ namespace ObvaRo.PriroRa {
             try {
                 AllMappingSets.AddMappingSet(new MappingSet { Name = name });
                 AllMappingSets.DefaultMappingSet = name;
+                MappingSetsChanged(this, EventArgs.Empty);
             } catch (MappingSetExistsException) {
                 MessageBox.Show(this, "A mapping set named " + name + " already exists.", "Mapping Set Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
@@ -297,14 +333,18 @@ namespace ObvaRo.PriroRa {
                 return;
             AllMappingSets.DeleteMappingSet(set.Name);
             AllMappingSets.DefaultMappingSet = AllMappingSets.MappingSets.Select(s => s.Name).FirstOrDefault() ?? "";
+            // The default set raises its change before it takes the new name.
+            MappingSetsChanged(this, EventArgs.Empty);
         }
 
         protected void ShowOptions() {
             var device = obvaRoManager.DefaultObvaRo;
-            Options.LoadRRParams(OptionsKey, device != null ? device.GetObvaRo() as IObvaRo3 : null);
+            Options.LoadRRParams(OptionsKey, device != null ? InputOf(device) : null);
             using (var dialog = new OptionsDialog(Options, obvaRoManager.DefaultObvaRo)) {
-                if (dialog.ShowDialog(this) == DialogResult.OK)
+                if (dialog.ShowDialog(this) == DialogResult.OK) {
                     ApplyMouseOptions();
+                    MappingSetsChanged(this, EventArgs.Empty);
+                }
             }
         }
 
@@ -334,10 +374,11 @@ namespace ObvaRo.PriroRa {
         }
 
         protected string Prompt(string label) {
-            using (var form = new Form { Text = label, ClientSize = new Size(300, 50), FormBorderStyle = FormBorderStyle.FixedDialog }) {
+            using (var form = new Form { Text = label, ClientSize = new Size(300, 70), FormBorderStyle = FormBorderStyle.FixedDialog }) {
                 var textBox = new TextBox { Dock = DockStyle.Top };
                 var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
                 form.Controls.Add(textBox);
+                form.Controls.Add(new Label { Text = label, Dock = DockStyle.Top });
                 form.Controls.Add(okButton);
                 form.AcceptButton = okButton;
                 return form.ShowDialog(this) == DialogResult.OK && textBox.Text.Length > 0 ? textBox.Text : null;

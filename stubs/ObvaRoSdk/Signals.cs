@@ -218,8 +218,15 @@ namespace ObvaRo.AVDeviceMngmt.Decode.Decoders.XMP1
 
         public XMP1SignalKey(int regNumber, int keyData, KeyModifier modifiers)
         {
+            RegNumber = regNumber;
+            KeyData = keyData;
+            Modifiers = modifiers;
             DeviceName = "XMP-1 " + regNumber;
             SignalName = modifiers == KeyModifier.NONE ? keyData.ToString() : string.Format("{0} <{1}>", keyData, modifiers);
         }
+
+        public int RegNumber { get; private set; }
+        public int KeyData { get; private set; }
+        public KeyModifier Modifiers { get; private set; }
     }
 }

@@ -19,7 +19,7 @@ namespace ObvaRo.PriroRa.MappingEditors
         {
             Text = "Action";
             ClientSize = new System.Drawing.Size(360, 420);
-            var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+            var okButton = new Button { Text = "OK", Dock = DockStyle.Bottom };
             var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom };
             okButton.Click += OkButtonClick;
             Controls.Add(propertyGrid);
@@ -60,6 +60,7 @@ namespace ObvaRo.PriroRa.MappingEditors
                 return;
             var newAction = (Action)Activator.CreateInstance(type);
             newAction.PostActionDelay = PriroRaForm.Instance.Options.PostActionDelay;
+            newAction.AutoUpdateDelay = true;
             SetAction(newAction);
         }
 
@@ -74,11 +75,11 @@ namespace ObvaRo.PriroRa.MappingEditors
             {
                 if (action is VariableTimeAction)
                     VariableTimeAction.CheckData((VariableTimeAction)action);
+                DialogResult = DialogResult.OK;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Action Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                DialogResult = DialogResult.None;
             }
         }
     }
