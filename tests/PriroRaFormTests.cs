@@ -53,6 +53,22 @@ namespace ObvaRo.Tests
             form.Menu.MenuItems.Cast<MenuItem>().SelectMany(m => m.MenuItems.Cast<MenuItem>()).First(i => i.Text == text).PerformClick();
         }
 
+        /// <summary>
+        /// Answers the next prompt of this title with a name, typed or picked.
+        /// </summary>
+        private static void Answer(string title, string name)
+        {
+            WhenShown<Form>(prompt =>
+            {
+                var input = prompt.Controls.OfType<Control>().First(c => c is TextBox || c is ComboBox);
+                if (input is ComboBox)
+                    ((ComboBox)input).SelectedItem = name;
+                else
+                    input.Text = name;
+                ((Button)prompt.AcceptButton).PerformClick();
+            }, title);
+        }
+
         private static string LogText(PriroRaForm form)
         {
             return form.Controls.OfType<TextBox>().Single().Text;
@@ -198,6 +214,67 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
+        public void AMacroIsLearntRunByItsMappingRenamedAndDeletedOnceUnused()
+        {
+            Run(form =>
+            {
+                ReadNew(OutputLog, 0);
+                DeviceItem(form, "input1").PerformClick();
+                Answer("New macro name:", "Lights");
+                Click(form, "New macro...");
+                Feed(InputSignals, "0101");
+                Feed(InputSignals, "0202");
+                Assert.True(Pump(() => LogText(form).Contains("signal 2 learnt")));
+                Click(form, "End macro");
+                Map(form, "Lamp", "0909", new MacroOutputAction { MacroName = "Lights", PostActionDelay = 0 });
+                Feed(InputSignals, "0909");
+                Assert.True(Pump(() => File.Exists(OutputLog)));
+                Assert.Equal(new[] { "Output signal '1': 01-01", "Output signal '2': 02-02" }, ReadNew(OutputLog, 2));
+
+                Answer("Macro:", "Lights");
+                Answer("New macro name:", "Lamps");
+                Click(form, "Rename macro...");
+                Feed(InputSignals, "0909");
+                Assert.True(Pump(() => File.Exists(OutputLog)));
+                Assert.Equal(2, ReadNew(OutputLog, 2).Length);
+
+                var refused = false;
+                WhenShown<Form>(box => { refused = true; box.Close(); }, "Macro Error");
+                Answer("Macro:", "Lamps");
+                Click(form, "Delete macro...");
+                Assert.True(refused);
+                form.DefaultMappingSet.RemoveMapping(form.DefaultMappingSet.Mappings.Single());
+                Answer("Macro:", "Lamps");
+                Click(form, "Delete macro...");
+                new MacroOutputAction { MacroName = "Lamps" }.DoAction();
+                Assert.Empty(ReadNew(OutputLog, 0));
+            });
+            Assert.Empty(AllMappingSets.Load(PriroRaForm.MappingsFile).Macros);
+        }
+
+        [Fact]
+        public void TheDefaultSetIsRenamedAndStaysTheDefaultButNotOntoATakenName()
+        {
+            Run(form =>
+            {
+                Map(form, "Power", "0E0E", new KeyAction());
+                form.AllMappingSets.AddMappingSet(new MappingSet { Name = "Spare" });
+                Answer("Mapping set name:", "Lounge");
+                Click(form, "Rename mapping set...");
+                Assert.Single(form.Controls.OfType<ListView>().Single().Items);
+
+                var refused = false;
+                WhenShown<Form>(box => { refused = true; box.Close(); }, "Mapping Set Error");
+                Answer("Mapping set name:", "Spare");
+                Click(form, "Rename mapping set...");
+                Assert.True(refused);
+            });
+            var saved = AllMappingSets.Load(PriroRaForm.MappingsFile);
+            Assert.Equal("Lounge", saved.DefaultMappingSet);
+            Assert.Single(saved.GetMappingSet("Lounge").Mappings);
+        }
+
+        [Fact]
         public void AnXUnitsInputRunsActionsAndStaysOnAfterFindDevices()
         {
             var started = Path.Combine(Folder, "x1.txt");
@@ -266,7 +343,7 @@ namespace ObvaRo.Tests
                 DeviceItem(form, "input1").PerformClick();
                 Feed(InputSignals, "0A0B");
                 Feed(InputSignals, "0A0B");
-                Assert.True(Pump(() => form.Controls.OfType<TextBox>().Single().Text.Contains("dropped")));
+                Assert.True(Pump(() => LogText(form).Contains("dropped")));
                 Assert.Equal(new[] { "key 0x26 down", "key 0x26 up" }, ReadNew(User32Log, 2));
             });
         }
@@ -281,7 +358,7 @@ namespace ObvaRo.Tests
                 DeviceItem(form, "input1").PerformClick();
                 Feed(InputSignals, "0C0D");
                 Feed(InputSignals, "FFFF");
-                Assert.True(Pump(() => form.Controls.OfType<TextBox>().Single().Text.Contains("repeating")));
+                Assert.True(Pump(() => LogText(form).Contains("repeating")));
                 Assert.Equal(4, ReadNew(User32Log, 4).Count(l => l.StartsWith("key 0x28")));
             });
         }
@@ -300,20 +377,6 @@ namespace ObvaRo.Tests
                 form.Menu.MenuItems[0].MenuItems.Cast<MenuItem>().Single(i => i.Text == "Options...").PerformClick();
             });
             Run(form => Assert.True(form.Options.HideOnMinimize));
-        }
-
-        [Fact]
-        public void MacroOutputActionExecutesTheNamedMacro()
-        {
-            Run(form =>
-            {
-                ReadNew(OutputLog, 0);
-                form.AllMappingSets.AddMacro(new Macro.Macro { Name = "Lights", Signals = { new ModulatedSignal { Name = "On", SigData = new byte[] { 1 } }, new ModulatedSignal { Name = "Dim", SigData = new byte[] { 2, 3 } } } });
-                new MacroOutputAction { MacroName = "Lights" }.DoAction();
-                Assert.Equal(new[] { "Output signal 'On': 01", "Output signal 'Dim': 02-03" }, ReadNew(OutputLog, 2));
-                new MacroOutputAction { MacroName = "Missing" }.DoAction();
-                Assert.Empty(ReadNew(OutputLog, 0));
-            });
         }
     }
 }

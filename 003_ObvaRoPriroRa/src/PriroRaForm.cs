@@ -40,6 +40,10 @@ namespace ObvaRo.PriroRa {
         /// Remote and button names waiting for the next signal to be learnt, or null.
         /// </summary>
         protected string[] learnRequest;
+        /// <summary>
+        /// The macro whose signals are being learnt, or null.
+        /// </summary>
+        protected Macro.Macro macroRequest;
 
         public PriroRaForm() {
             Instance = this;
@@ -61,11 +65,18 @@ namespace ObvaRo.PriroRa {
                 obvaRoMenu,
                 new MenuItem("&Mappings", new[] {
                     new MenuItem("New mapping set...", (s, e) => NewMappingSet(Prompt("New mapping set name:"))),
+                    new MenuItem("Rename mapping set...", (s, e) => RenameMappingSet(Prompt("Mapping set name:"))),
                     new MenuItem("Delete mapping set", (s, e) => DeleteMappingSet()),
                     new MenuItem("-"),
                     new MenuItem("Learn mapping...", (s, e) => LearnMapping(Prompt("Remote name:"), Prompt("Button name:"))),
                     new MenuItem("Edit action...", (s, e) => EditAction()),
                     new MenuItem("Delete mapping", (s, e) => DeleteMapping())
+                }),
+                new MenuItem("Ma&cros", new[] {
+                    new MenuItem("New macro...", (s, e) => LearnMacro(Prompt("New macro name:"))),
+                    new MenuItem("End macro", (s, e) => EndMacro()),
+                    new MenuItem("Rename macro...", (s, e) => RenameMacro(Prompt("Macro:", MacroNames))),
+                    new MenuItem("Delete macro...", (s, e) => DeleteMacro(Prompt("Macro:", MacroNames)))
                 })
             });
             SetupObvaRoMenuItems(new List<LocationInfo>());
@@ -209,6 +220,10 @@ namespace ObvaRo.PriroRa {
                 BeginInvoke(new Action<ModulatedSignal>(Learn), args.ModulatedSignal);
                 return;
             }
+            if (macroRequest != null) {
+                BeginInvoke(new Action<ModulatedSignal>(LearnMacroSignal), args.ModulatedSignal);
+                return;
+            }
             if (DateTime.Now < dropSignalsUntil) {
                 Log("Signal dropped within the post action delay.");
                 return;
@@ -337,6 +352,78 @@ namespace ObvaRo.PriroRa {
             MappingSetsChanged(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// The next signals received are stored in a new macro, until the macro is ended.
+        /// </summary>
+        public void LearnMacro(string name) {
+            if (name == null)
+                return;
+            macroRequest = new Macro.Macro { Name = name };
+            Log("Press the buttons of macro '" + name + "', then choose End macro.");
+        }
+
+        protected void LearnMacroSignal(ModulatedSignal signal) {
+            if (macroRequest == null)
+                return;
+            signal.Name = (macroRequest.Signals.Count + 1).ToString();
+            macroRequest.Signals.Add(signal);
+            Log("Macro " + macroRequest.Name + ": signal " + signal.Name + " learnt.");
+        }
+
+        protected void EndMacro() {
+            var macro = macroRequest;
+            macroRequest = null;
+            if (macro == null)
+                return;
+            try {
+                AllMappingSets.AddMacro(macro);
+                Log("Macro " + macro.Name + " added.");
+            } catch (Exception ex) {
+                MessageBox.Show(this, ex.Message, "Macro Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            }
+        }
+
+        protected string[] MacroNames {
+            get { return AllMappingSets.Macros.Select(m => m.Name).ToArray(); }
+        }
+
+        protected void RenameMacro(string name) {
+            var newName = name != null ? Prompt("New macro name:") : null;
+            if (newName == null)
+                return;
+            try {
+                AllMappingSets.UpdateMacroRef(name, newName);
+            } catch (Exception ex) {
+                MessageBox.Show(this, ex.Message, "Macro Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            }
+        }
+
+        protected void DeleteMacro(string name) {
+            if (name == null)
+                return;
+            try {
+                AllMappingSets.RemoveMacro(AllMappingSets.GetMacro(name));
+            } catch (Exception ex) {
+                MessageBox.Show(this, ex.Message, "Macro Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            }
+        }
+
+        /// <summary>
+        /// Renames the default mapping set, which stays the default.
+        /// </summary>
+        protected void RenameMappingSet(string name) {
+            var set = DefaultMappingSet;
+            if (name == null || set == null)
+                return;
+            if (AllMappingSets.ContainsName(name)) {
+                MessageBox.Show(this, "A mapping set named " + name + " already exists.", "Mapping Set Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
+            }
+            AllMappingSets.ChangeName(set.Name, name);
+            AllMappingSets.DefaultMappingSet = name;
+            MappingSetsChanged(this, EventArgs.Empty);
+        }
+
         protected void ShowOptions() {
             var device = obvaRoManager.DefaultObvaRo;
             Options.LoadRRParams(OptionsKey, device != null ? InputOf(device) : null);
@@ -373,9 +460,13 @@ namespace ObvaRo.PriroRa {
             return sets;
         }
 
-        protected string Prompt(string label) {
+        /// <summary>
+        /// Asks for a name, typed or, with choices, picked from them.
+        /// </summary>
+        protected string Prompt(string label, string[] choices = null) {
             using (var form = new Form { Text = label, ClientSize = new Size(300, 70), FormBorderStyle = FormBorderStyle.FixedDialog }) {
-                var textBox = new TextBox { Dock = DockStyle.Top };
+                var textBox = choices == null ? new TextBox { Dock = DockStyle.Top } : (Control)new ComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList };
+                (textBox as ComboBox)?.Items.AddRange(choices);
                 var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
                 form.Controls.Add(textBox);
                 form.Controls.Add(new Label { Text = label, Dock = DockStyle.Top });
