@@ -69,6 +69,16 @@ namespace ObvaRo.Tests
             }, title);
         }
 
+        /// <summary>
+        /// Closes the next message box of this title; the result tells whether it was shown.
+        /// </summary>
+        private static Func<bool> Refusal(string title)
+        {
+            var shown = false;
+            WhenShown<Form>(box => { shown = true; box.Close(); }, title);
+            return () => shown;
+        }
+
         private static string LogText(PriroRaForm form)
         {
             return form.Controls.OfType<TextBox>().Single().Text;
@@ -162,11 +172,10 @@ namespace ObvaRo.Tests
                 Feed(InputSignals, "0102030405");
                 Assert.True(Pump(() => File.Exists(started)));
 
-                var refused = false;
-                WhenShown<Form>(box => { refused = true; box.Close(); }, "Mapping Error");
+                var refused = Refusal("Mapping Error");
                 form.LearnMapping("Radio", "Play");
                 Feed(InputSignals, "0102030406");
-                Assert.True(Pump(() => refused));
+                Assert.True(Pump(refused));
                 Assert.Single(form.DefaultMappingSet.SignalDB.GetAVDevice("Radio").Signals);
             });
             Assert.Single(AllMappingSets.Load(PriroRaForm.MappingsFile).GetMappingSet("Default").Mappings);
@@ -238,11 +247,10 @@ namespace ObvaRo.Tests
                 Assert.True(Pump(() => File.Exists(OutputLog)));
                 Assert.Equal(2, ReadNew(OutputLog, 2).Length);
 
-                var refused = false;
-                WhenShown<Form>(box => { refused = true; box.Close(); }, "Macro Error");
+                var refused = Refusal("Macro Error");
                 Answer("Macro:", "Lamps");
                 Click(form, "Delete macro...");
-                Assert.True(refused);
+                Assert.True(refused());
                 form.DefaultMappingSet.RemoveMapping(form.DefaultMappingSet.Mappings.Single());
                 Answer("Macro:", "Lamps");
                 Click(form, "Delete macro...");
@@ -263,11 +271,10 @@ namespace ObvaRo.Tests
                 Click(form, "Rename mapping set...");
                 Assert.Single(form.Controls.OfType<ListView>().Single().Items);
 
-                var refused = false;
-                WhenShown<Form>(box => { refused = true; box.Close(); }, "Mapping Set Error");
+                var refused = Refusal("Mapping Set Error");
                 Answer("Mapping set name:", "Spare");
                 Click(form, "Rename mapping set...");
-                Assert.True(refused);
+                Assert.True(refused());
             });
             var saved = AllMappingSets.Load(PriroRaForm.MappingsFile);
             Assert.Equal("Lounge", saved.DefaultMappingSet);
@@ -304,7 +311,7 @@ namespace ObvaRo.Tests
                 var keptOpen = false;
                 WhenShown<ActionEditor>(editor =>
                 {
-                    WhenShown<Form>(box => box.Close(), "Action Error");
+                    Refusal("Action Error");
                     ((Button)editor.AcceptButton).PerformClick();
                     keptOpen = editor.DialogResult == DialogResult.None;
                     editor.Controls.OfType<ComboBox>().Single().SelectedItem = "Audio Control";
@@ -374,7 +381,7 @@ namespace ObvaRo.Tests
                         box.Checked = true;
                     ((Button)dialog.AcceptButton).PerformClick();
                 });
-                form.Menu.MenuItems[0].MenuItems.Cast<MenuItem>().Single(i => i.Text == "Options...").PerformClick();
+                Click(form, "Options...");
             });
             Run(form => Assert.True(form.Options.HideOnMinimize));
         }

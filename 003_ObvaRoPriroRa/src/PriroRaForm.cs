@@ -465,14 +465,14 @@ namespace ObvaRo.PriroRa {
         /// </summary>
         protected string Prompt(string label, string[] choices = null) {
             using (var form = new Form { Text = label, ClientSize = new Size(300, 70), FormBorderStyle = FormBorderStyle.FixedDialog }) {
-                var textBox = choices == null ? new TextBox { Dock = DockStyle.Top } : (Control)new ComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList };
-                (textBox as ComboBox)?.Items.AddRange(choices);
+                var input = choices == null ? new TextBox { Dock = DockStyle.Top } : (Control)new ComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList };
+                (input as ComboBox)?.Items.AddRange(choices);
                 var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
-                form.Controls.Add(textBox);
+                form.Controls.Add(input);
                 form.Controls.Add(new Label { Text = label, Dock = DockStyle.Top });
                 form.Controls.Add(okButton);
                 form.AcceptButton = okButton;
-                return form.ShowDialog(this) == DialogResult.OK && textBox.Text.Length > 0 ? textBox.Text : null;
+                return form.ShowDialog(this) == DialogResult.OK && input.Text.Length > 0 ? input.Text : null;
             }
         }
     }

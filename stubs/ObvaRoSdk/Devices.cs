@@ -231,8 +231,6 @@ namespace ObvaRo.ObvaRo4.StreamIO.X
         {
         }
 
-        public int[] LedColor { get; private set; }
-
         public static ObvaRoX GetInstance(ObvaRoXUsbDevice usbDevice)
         {
             lock (instances)
@@ -244,9 +242,11 @@ namespace ObvaRo.ObvaRo4.StreamIO.X
             }
         }
 
+        /// <summary>
+        /// The simulated unit has no LED to light.
+        /// </summary>
         public void SetLedColor(int red, int green, int blue)
         {
-            LedColor = new[] { red, green, blue };
         }
     }
 }
