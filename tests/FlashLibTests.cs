@@ -7,6 +7,7 @@ using ObvaRo.FlashLib;
 using ObvaRo.FlashLib.FirmwareService;
 using ObvaRo.ObvaRo4.StreamIO;
 using ObvaRo.ObvaRo4.StreamIO.IP;
+using ObvaRo.RRSystem.FlashLib;
 using Xunit;
 
 namespace ObvaRo.Tests
@@ -23,6 +24,35 @@ namespace ObvaRo.Tests
         private static SimulatedFlash Flash(string name)
         {
             return ((ObvaRo4StreamIO)new DeviceService().FindDeviceByName(name).GetObvaRo()).Flash;
+        }
+
+        /// <summary>
+        /// A device that fails every command; it answers the echo handshake offset by echoOffset,
+        /// where the right device adds one.
+        /// </summary>
+        private class FailingDevice : IFlashLibDevice
+        {
+            public int EchoOffset = 1;
+
+            public NativeMessage SendNativeCommand(NativeMessageType command, byte[] data, bool waitForResponse)
+            {
+                if (command == NativeMessageType.EchoString)
+                    return new NativeMessage { nativeMsgType = (int)command, data = BitConverter.GetBytes(BitConverter.ToInt32(data, 0) + EchoOffset) };
+                return new NativeMessage { nativeMsgType = (int)FlashLibResult.Message.Failure, data = new byte[0] };
+            }
+        }
+
+        /// <summary>
+        /// Gives at most 100 bytes a read, as a network stream may.
+        /// </summary>
+        private class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] data) : base(data) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, Math.Min(count, 100));
+            }
         }
 
         [Fact]
@@ -113,7 +143,7 @@ namespace ObvaRo.Tests
             var image = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
             using (var service = Service("box3"))
             {
-                service.WriteImage(2, new MemoryStream(image));
+                service.WriteImage(2, new TrickleStream(image));
                 var read = new MemoryStream();
                 service.ReadImage(2, read);
                 Assert.Equal(image, read.ToArray());
@@ -164,6 +194,28 @@ namespace ObvaRo.Tests
             var flash = Flash("adaptor1");
             Assert.Equal(new byte[] { 9, 9 }.Concat(data), flash.DataPartition);
             Assert.Equal(data, flash.WebData);
+        }
+
+        [Fact]
+        public void FailedWritesAreRaised()
+        {
+            using (var service = Service("box4"))
+            {
+                Assert.Throws<Exception>(() => service.WriteData(new byte[] { 1 }, 0x10000));
+                Assert.Throws<Exception>(() => service.WriteData(new MemoryStream(new byte[2048]), 0xFC00));
+            }
+            using (var service = new FirmwareService(new RrClient(new FailingDevice(), new ModuleTarget())))
+            {
+                Assert.Throws<Exception>(() => service.WriteWebData(new MemoryStream(new byte[10])));
+                Assert.Throws<Exception>(() => service.WriteHex(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(":0400000001020304F2\n:00000001FF\n")))));
+            }
+        }
+
+        [Fact]
+        public void AWrongEchoRefusesTheOperation()
+        {
+            using (var service = new FirmwareService(new RrClient(new FailingDevice { EchoOffset = 2 }, new ModuleTarget())))
+                Assert.Contains("did not answer the firmware echo", Assert.Throws<Exception>(() => service.Erase(1)).Message);
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace ObvaRo.FlashLib
         /// <summary>
         /// Where firmware files are downloaded from.
         /// </summary>
-        public static string DownloadBaseUrl { get; set; } = "http://www.vendor.example/downloads/firmware";
+        public static string DownloadBaseUrl { get; set; } = "https://www.vendor.example/downloads/firmware";
 
         public static Flash.FlashInfo GetFlashInfo(LocationInfo locInfo, bool isModule, int? moduleId)
         {
@@ -83,7 +83,8 @@ namespace ObvaRo.FlashLib
 
             try
             {
-                Version.TryParse(fwVersionString, out fwVersion);
+                if (!Version.TryParse(fwVersionString, out fwVersion))
+                    throw new FormatException("No version number in '" + firmwareInfo + "'.");
             }
             catch (Exception ex)
             {
@@ -175,8 +176,8 @@ namespace ObvaRo.FlashLib
                 return fileFullName;
             }
             string remoteUri = String.Format("{0}/{1}", baseUrl, fileNameCandidate);
-            WebClient webClient = new WebClient();
-            webClient.DownloadFile(remoteUri, fileFullName);
+            using (WebClient webClient = new WebClient())
+                webClient.DownloadFile(remoteUri, fileFullName);
 
             return fileFullName;
         }
@@ -189,6 +190,7 @@ namespace ObvaRo.FlashLib
             installComplete = false;
             var moduleTarget = new ModuleTarget { IsTarget = isModule, ModuleId = fwProperties.ModuleId };
             string err = "";
+            Exception cause = null;
             try
             {
                 using (ZipArchive archive = ZipFile.OpenRead(fileFullNameZip))
@@ -244,13 +246,14 @@ namespace ObvaRo.FlashLib
             catch (Exception ex)
             {
                 err = ex.Message;
+                cause = ex;
             }
             finally
             {
                 if (File.Exists(fileFullName))
                     File.Delete(fileFullName);
                 if (!installComplete)
-                    throw new Exception(err);
+                    throw new Exception(err, cause);
             }
         }
 
@@ -367,10 +370,12 @@ namespace ObvaRo.FlashLib
             }
             file.ExtractToFile(fileFullName);
 
-            StreamReader stream = System.IO.File.OpenText(fileFullName);
-            byte module = Byte.Parse(moduleId.ToString());
-            firmwareService.WriteHex(stream, module, writeProgress);
-            stream.Close();
+            using (StreamReader stream = System.IO.File.OpenText(fileFullName))
+            {
+                byte module = Byte.Parse(moduleId.ToString());
+                firmwareService.WriteHex(stream, module, writeProgress);
+                stream.Close();
+            }
         }
 
         public struct FirmwareProperties

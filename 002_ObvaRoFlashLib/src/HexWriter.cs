@@ -67,8 +67,7 @@ namespace ObvaRo.FlashLib
 
                 if (res != 0)
                 {
-                    Console.WriteLine("Write failed: {0}", res);
-                    return;
+                    throw new Exception(string.Format("Write failed. (Status={0})", res));
                 }
 
 

@@ -17,12 +17,9 @@ namespace ObvaRo.FlashLib
          // The offset goes first as four bytes in host byte order, then the payload, so one
          // message carries 4 + data.Length bytes.
          var result = client.Write(NativeMessageType.WriteData, BitConverter.GetBytes(offset).Concat(data).ToArray());
-         // A failed status is only printed to the console; the caller is not told that the write
-         // failed.
          if (result.Status != (int)FlashLibResult.Message.Success)
          {
-            Console.WriteLine("\nWriting failed: {0}", result.Status);
-            return;
+            throw new Exception(string.Format("Writing failed. (Status={0})", result.Status));
          }
       }
 
@@ -33,9 +30,7 @@ namespace ObvaRo.FlashLib
       public static void WriteWebData(RrClient client, Stream stream, Action<int> writeProgress)
       {
          var data = new byte[stream.Length];
-         // Assumes a single Read fills the buffer; a stream that returns fewer bytes leaves zeros
-         // at the end.
-         stream.Read(data, 0, data.Length);
+         ReadAll(stream, data);
          Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Data size: 0x" + data.Length.ToString("X"), "FLASHLIB-COMMAND");
 
          var result = client.Write(NativeMessageType.WriteWebData);
@@ -43,7 +38,8 @@ namespace ObvaRo.FlashLib
          int index = 0;
          int bytesRemaining = data.Length;
          int bytesTransferred = 0;
-         // If the opening message fails, no chunks are sent and neither is the closing message.
+         // If the opening message fails, no chunks are sent and neither is the closing message;
+         // any failed step is raised once the loop ends.
          while (result.Status == (int)FlashLibResult.Message.Success)
          {
             // The index is incremented after use, so chunk n covers bytes n*1024 to n*1024+1023;
@@ -69,6 +65,10 @@ namespace ObvaRo.FlashLib
          {
             result = client.Write(NativeMessageType.WriteWebData);
          }
+         if (result.Status != (int)FlashLibResult.Message.Success)
+         {
+            throw new Exception(string.Format("Writing failed. (Status={0})", result.Status));
+         }
       }
 
       /// <summary>
@@ -78,7 +78,7 @@ namespace ObvaRo.FlashLib
       public static void WriteData(RrClient client, Stream stream, uint offset)
       {
          var data = new byte[stream.Length];
-         stream.Read(data, 0, data.Length);
+         ReadAll(stream, data);
          Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Data size: 0x" + data.Length.ToString("X"), "FLASHLIB-COMMAND");
 
          int index = 0;
@@ -91,12 +91,10 @@ namespace ObvaRo.FlashLib
             chunk = BitConverter.GetBytes(offset).Concat(chunk).ToArray();
             var result = client.Write(NativeMessageType.WriteData, chunk);
 
-            // On failure, the method returns quietly after console output, and any later chunks
-            // are not sent.
+            // On failure, any later chunks are not sent.
             if (result.Status != (int)FlashLibResult.Message.Success)
             {
-               Console.WriteLine("\nWriting failed: {0}", result.Status);
-               return;
+               throw new Exception(string.Format("Writing failed. (Status={0})", result.Status));
             }
             if (bytesRemaining <= 0)
             {
@@ -115,7 +113,7 @@ namespace ObvaRo.FlashLib
       public static void WriteImage(int imageNumber, RrClient client, Stream stream, Action<int> writeProgress)
       {
          var image = new byte[stream.Length];
-         stream.Read(image, 0, image.Length);
+         ReadAll(stream, image);
          Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Firmware size: 0x" + image.Length.ToString("X"), "FLASHLIB-COMMAND");
 
          var data = BitConverter.GetBytes(imageNumber);
@@ -179,7 +177,7 @@ namespace ObvaRo.FlashLib
       private static void WriteConfigRaw(RrClient client, Stream stream)
       {
          var data = new byte[stream.Length];
-         stream.Read(data, 0, data.Length);
+         ReadAll(stream, data);
 
          if (data.Length < 0x2000)
          {
@@ -228,7 +226,7 @@ namespace ObvaRo.FlashLib
          }
 
          byte[] data = new byte[stream.Length];
-         stream.Read(data, 0, data.Length);
+         ReadAll(stream, data);
          Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, string.Format("Data size: {0}.", data.Length), "FLASHLIB-COMMAND");
 
          // The whole payload goes in one message, so it is limited to 1384 bytes.
@@ -247,6 +245,23 @@ namespace ObvaRo.FlashLib
          else
          {
             throw new Exception(string.Format("Write failed. (Status={0})", result.Status));
+         }
+      }
+
+      /// <summary>
+      /// Fills the buffer from the stream, however many reads that takes.
+      /// </summary>
+      private static void ReadAll(Stream stream, byte[] buffer)
+      {
+         int read = 0;
+         while (read < buffer.Length)
+         {
+            int count = stream.Read(buffer, read, buffer.Length - read);
+            if (count == 0)
+            {
+               throw new EndOfStreamException();
+            }
+            read += count;
          }
       }
    }

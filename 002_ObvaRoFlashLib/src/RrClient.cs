@@ -21,6 +21,10 @@ namespace ObvaRo.FlashLib
       private readonly IModuleHost moduleHost;
       private readonly ModuleTarget moduleTarget;
       private bool manageConnection;
+      /// <summary>
+      /// How long a module command waits for its reply, in milliseconds.
+      /// </summary>
+      private const int moduleReplyTimeout = 10000;
 
       public RrClient(IFlashLibDevice flashLibDevice, ModuleTarget moduleTarget)
       {
@@ -139,7 +143,7 @@ namespace ObvaRo.FlashLib
          if (moduleTarget.IsTarget)
          {
             // Send a command to a module.
-            var moduleReadWait = new ManualResetEvent(false);
+            using var moduleReadWait = new ManualResetEvent(false);
             int moduleId = Convert.ToInt32(moduleTarget.ModuleId);
 
             // The handler stores the reply and releases the wait; a module reply gives its status
@@ -159,11 +163,15 @@ namespace ObvaRo.FlashLib
             });
 
             this.moduleHost.ModuleHostProtocolHandler.SendNativeModuleMessage(moduleId, command, data);
-            // Waits with no timeout, so a module that never replies blocks the caller.
-            moduleReadWait.WaitOne();
+            // A module that does not reply in time is reported rather than waited for forever.
+            bool replied = moduleReadWait.WaitOne(moduleReplyTimeout);
 
             // After the reply, incoming-message handling is set back on the host.
             this.moduleHost.ModuleHostProtocolHandler.AddIncomingMessageHandler();
+            if (!replied)
+            {
+               throw new Exception("No reply from module " + moduleId + ".");
+            }
          }
          else
          {

@@ -119,8 +119,7 @@ namespace ObvaRo.FlashLib.FirmwareService
          var testValue = new Random().Next(int.MaxValue - 1);
          byte[] dataBytes = BitConverter.GetBytes(testValue);     // ?Cross platform/endianness problems.
          int attempts = 0;
-         // Up to five attempts; if all fail, the method returns without error and the operation
-         // goes ahead.
+         // Up to five attempts; if all fail, the operation is refused.
          while (attempts++ < 5)
          {
             var result = client.Write(NativeMessageType.EchoString, dataBytes);
@@ -139,6 +138,7 @@ namespace ObvaRo.FlashLib.FirmwareService
                   return;
             }
          }
+         throw new Exception("The ObvaRo device did not answer the firmware echo; it may not be the right type of device.");
       }
    }
 }
