@@ -48,6 +48,17 @@ namespace ObvaRo.Tests
             right.DoAction();
             new MouseAction { MouseOperation = MouseAction.MouseOps.LEFT_CLICK }.DoAction();
             Assert.Equal(new[] { "mouse 0x0001 4 0", "mouse 0x0001 8 0", "mouse 0x0001 10 0", "mouse 0x0001 4 0", "mouse 0x0002 0 0", "mouse 0x0004 0 0" }, ReadNew(User32Log, 6));
+
+            // A move's own delay stays through another direction, and a click's through another click.
+            var edited = new MouseAction { AutoUpdateDelay = true, MouseOperation = MouseAction.MouseOps.MOVE_LEFT, PostActionDelay = 20 };
+            edited.MouseOperation = MouseAction.MouseOps.MOVE_UP;
+            Assert.Equal(20, edited.PostActionDelay);
+            edited.MouseOperation = MouseAction.MouseOps.LEFT_CLICK;
+            edited.PostActionDelay = 90;
+            edited.MouseOperation = MouseAction.MouseOps.RIGHT_CLICK;
+            Assert.Equal(90, edited.PostActionDelay);
+            edited.MouseOperation = MouseAction.MouseOps.MOVE_DOWN;
+            Assert.Equal(20, edited.PostActionDelay);
         }
 
         [Fact]
@@ -64,6 +75,13 @@ namespace ObvaRo.Tests
             action.AudioControlAction = AudioAction.AudioOps.MUTE;
             Assert.Equal(700, action.PostActionDelay);
             Assert.Equal(new[] { "key 0xAD down", "key 0xAD up", "key 0xAF down", "key 0xAF up" }, ReadNew(User32Log, 4));
+
+            // A new volume action keeps its delay through up and down, and then mutes with the default.
+            var volume = new AudioAction { AutoUpdateDelay = true, AudioControlAction = AudioAction.AudioOps.VOL_UP, PostActionDelay = 300 };
+            volume.AudioControlAction = AudioAction.AudioOps.VOL_DOWN;
+            Assert.Equal(300, volume.PostActionDelay);
+            volume.AudioControlAction = AudioAction.AudioOps.MUTE;
+            Assert.Equal(AudioAction.DEFAULT_MUTE_DELAY, volume.PostActionDelay);
         }
 
         [Fact]

@@ -49,13 +49,13 @@ namespace ObvaRo.Tests
         }
 
         [Fact]
-        public void RenameOntoATakenNameDropsTheSet()
+        public void RenameOntoATakenNameKeepsTheSet()
         {
             var all = new AllMappingSets();
             all.AddMappingSet(new MappingSet { Name = "A" });
             all.AddMappingSet(new MappingSet { Name = "B" });
             Assert.Throws<MappingSetExistsException>(() => all.ChangeName("A", "B"));
-            Assert.Equal(new[] { "B" }, all.MappingSets.Select(s => s.Name));
+            Assert.Equal(new[] { "A", "B" }, all.MappingSets.Select(s => s.Name).OrderBy(n => n));
         }
 
         [Fact]
@@ -85,6 +85,9 @@ namespace ObvaRo.Tests
             set.AddMapping(new XMP1Mapping(3, 12, XMP1SignalKey.KeyModifier.SHIFT) { Action = new KeyAction() });
             var xmp = Assert.Throws<Exception>(() => set.AddMapping(new XMP1Mapping(3, 12, XMP1SignalKey.KeyModifier.SHIFT) { Action = new KeyAction() }));
             Assert.Equal("An XMP-1 mapping with registration (remote) number '3' , key data '12'  and key modifiers 'SHIFT' already exists in the mapping set.", xmp.Message);
+            Assert.Throws<Exception>(() => set.InsertMapping(0, new XMP1Mapping(3, 12, XMP1SignalKey.KeyModifier.SHIFT) { Action = new KeyAction() }));
+            Assert.Throws<Exception>(() => set.ReplaceMapping(set.Mappings[0], new XMP1Mapping(3, 12, XMP1SignalKey.KeyModifier.SHIFT) { Action = new KeyAction() }));
+            Assert.NotNull(set.GetMappingAction(new XMP1SignalKey(3, 12, XMP1SignalKey.KeyModifier.SHIFT)));
             set.AddMapping(new NamedSignalDecoderMapping { RemoteName = "GuestTek", RemoteButton = "OK", Action = new KeyAction() });
             var named = Assert.Throws<Exception>(() => set.AddMapping(new NamedSignalDecoderMapping { RemoteName = "GuestTek", RemoteButton = "OK", Action = new MouseAction() }));
             Assert.Equal("An mapping for this remote already exists for the key 'OK'.", named.Message);
@@ -96,6 +99,8 @@ namespace ObvaRo.Tests
         {
             var set = new MappingSet();
             var key = new KeyAction { Key = KeyAction.VK_CODE.a };
+            set.AddMapping(new Mapping { RemoteName = "VCR", RemoteButton = "Play", Action = new KeyAction() });
+            set.AddMapping(new Mapping { RemoteName = "VCR", RemoteButton = "Stop", Action = new KeyAction() });
             Learnt(set, "TV", "Power", key, 5, 6);
             var xmpAction = new MouseAction();
             set.AddMapping(new XMP1Mapping(2, 40, XMP1SignalKey.KeyModifier.CTRL) { Action = xmpAction });
@@ -110,6 +115,8 @@ namespace ObvaRo.Tests
             var other = new StartExeAction();
             Learnt(set, "TV", "Mute", other, 7);
             Assert.Same(other, set.GetMappingAction(set.SignalDB.DecodeSignal(Signal(null, 7))));
+            set.Mappings = set.Mappings.Where(m => m.Action != other).ToArray();
+            Assert.Null(set.GetMappingAction(set.SignalDB.DecodeSignal(Signal(null, 7))));
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using ObvaRo.PriroRa.MappingEditors;
 using ObvaRo.PriroRa.Mappings;
 using ObvaRo.PriroRa.Mappings.Actions;
 using ObvaRo.PriroRa.Mappings.Actions.VariableTime;
+using ObvaRo.PriroRa.ObvaRo;
 using ObvaRo.PriroRa.Options;
 using Xunit;
 
@@ -121,7 +122,16 @@ namespace ObvaRo.Tests
         [Fact]
         public void WithoutNetworkSearchOnlyUsbDevicesAreFound()
         {
-            Run(form => Assert.Equal(new[] { "adaptor1", "x1", "input1" }, form.Menu.MenuItems[0].MenuItems.OfType<ObvaRoMenuItem>().Select(i => i.LocationInfo.Name)), false);
+            Run(form =>
+            {
+                Assert.Equal(new[] { "adaptor1", "x1", "input1" }, form.Menu.MenuItems[0].MenuItems.OfType<ObvaRoMenuItem>().Select(i => i.LocationInfo.Name));
+                // Once searched, a unit is got by name without searching again and dropping it.
+                var manager = new ObvaRoManager(form);
+                var x1 = manager.GetObvaRo("x1");
+                x1.Connect();
+                Assert.NotNull(manager.GetObvaRo("INPUT1"));
+                Assert.True(x1.IsConnected());
+            }, false);
         }
 
         [Fact]
@@ -375,13 +385,21 @@ namespace ObvaRo.Tests
         {
             Run(form =>
             {
+                var refused = Refusal("Parameter Error");
+                var keptOpen = false;
                 WhenShown<OptionsDialog>(dialog =>
                 {
+                    // Enter in a timing box accepts without leaving it.
+                    var minPause = dialog.Controls.Find("mplTextBox", true).Single();
+                    minPause.Text = "fast";
+                    ((Button)dialog.AcceptButton).PerformClick();
+                    keptOpen = refused() && dialog.DialogResult == DialogResult.None && minPause.Text == form.Options.RRMinPauseValue.ToString("F2");
                     foreach (var box in dialog.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<CheckBox>()).Where(c => c.Text.StartsWith("Hide window")))
                         box.Checked = true;
                     ((Button)dialog.AcceptButton).PerformClick();
                 });
                 Click(form, "Options...");
+                Assert.True(keptOpen);
             });
             Run(form => Assert.True(form.Options.HideOnMinimize));
         }

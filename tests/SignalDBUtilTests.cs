@@ -121,6 +121,10 @@ namespace ObvaRo.Tests
                 form.RCSignalDataIn(null, new SignalEventArgs(SignalEventAction.IR_SIGNAL_RECEIVED, new ModulatedSignal { SigData = new byte[] { 1, 2, 3 } }));
                 Assert.Equal("01-02-03 (3 bytes): TV: Power", File.ReadAllLines(log).Single());
             }, Database);
+            // Closing the window lets the log go.
+            using (new FileStream(log, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
             Set("LogDecoderOutput", false);
         }
 

@@ -348,7 +348,6 @@ namespace ObvaRo.PriroRa {
                 return;
             AllMappingSets.DeleteMappingSet(set.Name);
             AllMappingSets.DefaultMappingSet = AllMappingSets.MappingSets.Select(s => s.Name).FirstOrDefault() ?? "";
-            // The default set raises its change before it takes the new name.
             MappingSetsChanged(this, EventArgs.Empty);
         }
 

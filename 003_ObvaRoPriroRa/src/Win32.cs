@@ -185,15 +185,16 @@ namespace ObvaRo.PriroRa {
             var listProcs = System.Diagnostics.Process.GetProcesses();
             var procInfo = new System.Collections.ArrayList();
             // Only windowed processes are listed. Those with an empty title or module path are
-            // dropped.
+            // dropped, and so are those this one may not inspect.
             foreach (var item in listProcs.Where(t => t.MainWindowHandle != System.IntPtr.Zero)) { 
-                    {
+                    try {
                         var mod = item.MainModule;
                         if (mod.FileName.Length > 0 && item.MainWindowTitle.Length > 0)
                         {
                             procInfo.Add(new ProcessInfo() { title = item.MainWindowTitle, exe = mod.FileName });
                         }
-                    };
+                    } catch (System.ComponentModel.Win32Exception) {
+                    }
             }
             return (ProcessInfo[])procInfo.ToArray(typeof(ProcessInfo));
         }
@@ -237,7 +238,7 @@ namespace ObvaRo.PriroRa {
             public ushort wVk;
             public ushort wScan;
             public uint dwFlags;
-            public long time;
+            public uint time;
             public System.IntPtr dwExtraInfo;
         }
         public struct MOUSEINPUT {

@@ -88,6 +88,11 @@ namespace ObvaRo.SignalDBUtil
           this.rr3.RCDetectorEnabled = false;
           this.rr3.Disconnect();
         }
+        // The decoder log is closed with the form, whether or not the viewer dialog was opened.
+        if (this.avDeviceDB != null)
+          this.avDeviceDB.DecoderLogEnabled = false;
+        if (this.logOut != null)
+          this.logOut.Close();
         if (this.components != null)
           this.components.Dispose();
       }
@@ -241,7 +246,8 @@ namespace ObvaRo.SignalDBUtil
       this.sigViewDialog = (SignalViewerDialog) null;
       if (this.avDeviceDB != null)
         this.avDeviceDB.DecoderLogEnabled = false;
-      // The log file is closed only when the viewer dialog closes, not when the form is disposed.
+      // The log file is closed when the viewer dialog closes, and again harmlessly when the form is
+      // disposed.
       if (this.logOut == null)
         return;
       this.logOut.Close();

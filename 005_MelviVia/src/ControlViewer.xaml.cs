@@ -98,9 +98,10 @@ namespace MelviVia
 
         void SetContent(object sender, ExecutedRoutedEventArgs e)
         {
-            // The current page is pushed before switching, so Back returns to it; on the first
-            // navigation this pushes null.
-            history.Push(ControlName);
+            // The current page is pushed before switching, so Back returns to it; before the
+            // first page there is nothing to return to.
+            if (ControlName != null)
+                history.Push(ControlName);
             ControlName = (string)e.Parameter;
         }
 
@@ -129,12 +130,15 @@ namespace MelviVia
             try
             {
                 // This starts the program.
-                Process myProcess = Process.Start(redratscript + "InstallObvaRoDriver.exe");
-                // This blocks the UI thread until the driver installer exits.
-                myProcess?.WaitForExit();
+                using (Process myProcess = Process.Start(redratscript + "InstallObvaRoDriver.exe"))
+                {
+                    // This blocks the UI thread until the driver installer exits.
+                    myProcess?.WaitForExit();
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message, "Driver installer");
             }
         }
     }

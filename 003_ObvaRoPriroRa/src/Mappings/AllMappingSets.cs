@@ -75,8 +75,8 @@ namespace ObvaRo.PriroRa.Mappings
 
 	    /// <summary>
 	    /// The old key is removed before the new name is assigned, because the dictionary key has
-	    /// to match Name. If the new name is already taken, AddMappingSet throws after the removal,
-	    /// and the set is then no longer in the collection.
+	    /// to match Name. A new name that is already taken raises MappingSetExistsException before
+	    /// anything changes.
 	    /// </summary>
 	    public void ChangeName( String oldName, String newName )
 	    {
@@ -84,6 +84,8 @@ namespace ObvaRo.PriroRa.Mappings
             mappingSets.TryGetValue( oldName, out ms );
 		    if ( ms == null )
 			    return;
+            if ( newName != oldName && mappingSets.ContainsKey( newName ) )
+                throw new MappingSetExistsException();
             mappingSets.Remove( oldName );
             ms.Name = newName;
             AddMappingSet( ms );
@@ -118,11 +120,11 @@ namespace ObvaRo.PriroRa.Mappings
 			}
 			set
 			{
-				// Raised before the field is assigned, so handlers still read the old default
-				// here.
-				if ( value != null && !value.Equals( this.defaultMappingSet ) )
-					this.OnDataChanged();
+				// Raised after the field is assigned, so handlers read the new default.
+				bool changed = value != null && !value.Equals( this.defaultMappingSet );
 				this.defaultMappingSet = value;
+				if ( changed )
+					this.OnDataChanged();
 			}
         }
 
@@ -167,8 +169,8 @@ namespace ObvaRo.PriroRa.Mappings
 		/// <param name="oldMacro"></param>
         public void RemoveMacro( Macro.Macro oldMacro )
 		{
-            // The match here uses case-sensitive Equals, while macroList keys ignore case.
-            if ( this.MappingSets.Select( t => t.Mappings ).Any( m => ( from  t in m where t.Action is MacroOutputAction select (MacroOutputAction) t.Action ).Any( t => t.MacroName.Equals( oldMacro.Name ) ) ) )
+            // The match ignores case, as the macroList keys do.
+            if ( this.MappingSets.Select( t => t.Mappings ).Any( m => ( from  t in m where t.Action is MacroOutputAction select (MacroOutputAction) t.Action ).Any( t => t.MacroName.ToUpper().Equals( oldMacro.Name.ToUpper() ) ) ) )
 				throw new Exception( "Macro: " + oldMacro.Name + " is used in a mapping set, so cannot be deleted." );
 			String key = oldMacro.Name.ToUpper();
 			macroList.Remove(key);
@@ -192,9 +194,8 @@ namespace ObvaRo.PriroRa.Mappings
                     if (maps[index].Action is MacroOutputAction)
                     {
                         MacroOutputAction hAction = (MacroOutputAction)maps[index].Action;
-                        // References are matched by exact case, so a reference spelled in a
-                        // different case keeps its old name.
-                        if (hAction.MacroName.Equals(oldName))
+                        // References are matched ignoring case, as the macroList keys are.
+                        if (hAction.MacroName.ToUpper().Equals(oldName.ToUpper()))
                             hAction.MacroName = newName;
                     }
                 }

@@ -65,8 +65,8 @@ namespace ObvaRo.PriroRa.Mappings
         protected void OnDataChanged()
         {
             // Every mutation funnels through here, so dropping the cached lookup means the next
-            // GetMappingAction rebuilds it from the current list; direct changes through the
-            // Mappings setter skip this and can leave a stale lookup.
+            // GetMappingAction rebuilds it from the current list; the Mappings setter drops it
+            // too.
             actionLookup = null;            // Clear the lookup structure, since we have now changed the mappings.
             if (DataChanged != null)
             {
@@ -200,10 +200,9 @@ namespace ObvaRo.PriroRa.Mappings
         /// <param name="delMap">The mapping to remove.</param>
         public void RemoveMapping(Mapping delMap)
         {
-            // The list change is signalled before the signal is removed from the database;
-            // removing a mapping also deletes the learnt signal it used.
+            // Removing a mapping also deletes the learnt signal it used; the change is signalled
+            // once both are gone.
             mappings.Remove(delMap);
-            OnDataChanged();
             // remove the signal from the db if possible
             if (delMap.RemoteName != null && delMap.RemoteButton != null)
             {
@@ -213,6 +212,7 @@ namespace ObvaRo.PriroRa.Mappings
                     dev.RemoveSignal(delMap.RemoteButton);
                 }
             }
+            OnDataChanged();
         }
 
         /// <summary>
@@ -222,8 +222,9 @@ namespace ObvaRo.PriroRa.Mappings
         /// <param name="newMap">THe mapping to insert.</param>
         public void InsertMapping(int position, Mapping newMap)
         {
-            // No conflict check is made here, unlike AddMapping, and an out-of-range position
-            // throws from List.Insert.
+            // Conflicts are checked as in AddMapping, and an out-of-range position throws from
+            // List.Insert.
+            CheckForMapping(newMap);
             mappings.Insert(position, newMap);
             OnDataChanged();
         }
@@ -241,9 +242,8 @@ namespace ObvaRo.PriroRa.Mappings
             {
                 XMP1Mapping oldXmpMap = (XMP1Mapping)oldMap;
                 XMP1Mapping newXmpMap = (XMP1Mapping)newMap;
-                // Only registration number and key data are compared, so a change that alters only
-                // the modifiers is not checked for conflicts.
-                if (oldXmpMap.RegNumber != newXmpMap.RegNumber || oldXmpMap.KeyData != newXmpMap.KeyData)
+                // A change of registration number, key data or modifiers is checked for conflicts.
+                if (oldXmpMap.RegNumber != newXmpMap.RegNumber || oldXmpMap.KeyData != newXmpMap.KeyData || oldXmpMap.KeyModifiers != newXmpMap.KeyModifiers)
                 {
                     // The old mapping is still in the list during this check, so replacing with an
                     // identical key conflicts with itself only if those fields differ.
@@ -290,11 +290,12 @@ namespace ObvaRo.PriroRa.Mappings
                     // Standard signal
                     else
                     {
-                        // A standard mapping whose device is missing makes dev null and the next
-                        // line throws; the key is the resolved device and signal objects, so the
-                        // key type's equality decides matching.
+                        // A standard mapping whose device or signal is missing can match no
+                        // signal and is left out; the key is the resolved device and signal
+                        // objects, so the key type's equality decides matching.
                         AVDevice dev = signalDB.GetAVDevice(mapping.RemoteName);
-                        IRPacket sig = dev.GetSignal(mapping.RemoteButton);
+                        IRPacket sig = dev?.GetSignal(mapping.RemoteButton);
+                        if (sig == null) continue;
                         mapKey = new SignalKey(dev, sig);
                     }
                     // Create lookup
@@ -327,8 +328,10 @@ namespace ObvaRo.PriroRa.Mappings
             }
             set
             {
-                // Clears before checking for null, so assigning null empties the set.
+                // Clears before checking for null, so assigning null empties the set; the cached
+                // lookup is dropped with the old mappings.
                 mappings.Clear();
+                actionLookup = null;
                 if (value != null)  // this is the default
                 {
                     // Make sure the designated shifter signal is not added in case it has been stored
@@ -349,13 +352,12 @@ namespace ObvaRo.PriroRa.Mappings
             get { return name; }
             set
             {
-                // The change event fires before the new name is stored, so handlers reading Name
-                // still see the old value; assigning the same value is ignored, except when the
-                // current name is null.
+                // The change event fires once the new name is stored; assigning the same value is
+                // ignored, except when the current name is null.
                 if (name != null && name.Equals(value)) return;
-                OnDataChanged();
-
                 name = value;
+
+                OnDataChanged();
             }
         }
 
@@ -367,11 +369,11 @@ namespace ObvaRo.PriroRa.Mappings
             get { return application; }
             set
             {
-                // Same rule as Name: handlers run before the new value is stored.
+                // Same rule as Name: handlers run once the new value is stored.
                 if (application != null && application.Equals(value)) return;
-                OnDataChanged();
-
                 application = value;
+
+                OnDataChanged();
             }
         }
 

@@ -60,15 +60,16 @@ namespace ObvaRo.PriroRa.ObvaRo {
         /// </summary>
         public void FindRedRats()
         {
-            // Existing units are disposed before taking the lock, so this step is not serialised
-            // with other callers.
-            RRUtil.DisposeOfAllRedRats();
             lock (findRRLock) { // allow only one invocation at a time...
+                // Existing units are disposed inside the lock, so one caller can't dispose the
+                // units that another is still finding.
+                RRUtil.DisposeOfAllRedRats();
                 DisconnectAll();
                 // When network box search is off, a lookup-free search runs synchronously with a
                 // fixed type mask.
                 if (!this.priroRa.Options.DoIrNetBoxSearch) {
                     RRUtil.FindRedRats((LocationInfo.ObvaRoType)292); // do lookup-free search
+                    this.HaveDoneSearch = true;
                 } else {
                     // The lookup runs on a background thread while the modal dialog blocks this
                     // thread. The thread starts once the dialog is shown and closes it when it

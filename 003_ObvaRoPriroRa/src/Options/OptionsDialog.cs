@@ -75,8 +75,8 @@ namespace ObvaRo.PriroRa.Options
             mouseAccelUpDown.Value = options.MouseAccelerationFactor;
             mouseMaxSpeedUpDown.Value = options.MouseMaxSpeed;
             rrDefaultCheckBox.Checked = options.SetRRParams;
-            // The fixed formats round the shown text, and OK reads the text back. So 0.1234 is
-            // saved as 0.123 even if the field was never touched.
+            // The fixed formats round the shown text; OK reads the text back only when it was
+            // changed, so an untouched 0.1234 stays 0.1234.
             mplTextBox.Text = options.RRMinPauseValue.ToString("F2");
             lmdTextBox.Text = options.RRLengthDeltaValue.ToString("F3");
             mnlTextBox.Text = options.RRMaxLengthsValue.ToString();
@@ -533,6 +533,12 @@ namespace ObvaRo.PriroRa.Options
         /// </summary>
         void OkButtonClick(object sender, EventArgs e)
         {
+            // Enter accepts without leaving a timing box, so its text is checked here too; a
+            // refused value keeps the dialog open.
+            MplTextBoxLeave(sender, e);
+            LmdTextBoxLeave(sender, e);
+            MnlTextBoxLeave(sender, e);
+            if (DialogResult == DialogResult.None) return;
             // The up-down controls have no decimal places, so the cast drops nothing.
             options.PostActionDelay = (int)postActionDelayUpDown.Value;
             options.EnableIROnStartup = enableStartupCheckBox.Checked;
@@ -541,8 +547,8 @@ namespace ObvaRo.PriroRa.Options
             options.MouseMaxSpeed = (int)mouseMaxSpeedUpDown.Value;
             options.SetRRParams = rrDefaultCheckBox.Checked;
             // Parses with the current culture, the same culture ToString used to fill the box.
-            options.RRMinPauseValue = Convert.ToDouble(mplTextBox.Text);
-            options.RRLengthDeltaValue = Convert.ToDouble(lmdTextBox.Text);
+            if (mplTextBox.Text != options.RRMinPauseValue.ToString("F2")) options.RRMinPauseValue = Convert.ToDouble(mplTextBox.Text);
+            if (lmdTextBox.Text != options.RRLengthDeltaValue.ToString("F3")) options.RRLengthDeltaValue = Convert.ToDouble(lmdTextBox.Text);
             options.RRMaxLengthsValue = Convert.ToInt32(mnlTextBox.Text);
             options.DoIrNetBoxSearch = irNetboxSearchCheckBox.Checked;
             // Anything but Interleaved is saved as Sequential, so the two radio buttons cover
@@ -550,7 +556,8 @@ namespace ObvaRo.PriroRa.Options
             options.MacroOrdering = interleaveRadioButton.Checked ? MacroQueue.MacroOrdering.Interleave :
                                                                     MacroQueue.MacroOrdering.Sequential;
             // The blank entry stores an empty string. With no selection at all this stores null.
-            PriroRaForm.Instance.AllMappingSets.DefaultMappingSet = (string)defaultMapSetComboBox.SelectedItem;
+            if (PriroRaForm.Instance.AllMappingSets != null)
+                PriroRaForm.Instance.AllMappingSets.DefaultMappingSet = (string)defaultMapSetComboBox.SelectedItem;
         }
 
         void MplTextBoxLeave(object sender, EventArgs e)

@@ -98,6 +98,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions
             set
             {
                 if (audioOp == value) return;
+                var oldOp = audioOp;
                 audioOp = value;
                 
                 // autoUpdateDelay comes from the base class; when it is false the delay is left as
@@ -112,13 +113,14 @@ namespace ObvaRo.PriroRa.Mappings.Actions
                 if (audioOp == AudioOps.MUTE)
                 {
                     // Each switch saves the current delay for the mode being left and restores the
-                    // one for the mode entered, so values survive moving between mute and volume.
+                    // one for the mode entered, so values survive moving between mute and volume;
+                    // moving between volume up and down keeps the delay.
                     savedVolDelay = PostActionDelay;
                     PostActionDelay = (savedMuteDelay == -1 ? AudioAction.DEFAULT_MUTE_DELAY : savedMuteDelay);
                 }
-                else
+                else if (oldOp == AudioOps.MUTE || oldOp == AudioOps.NONE)
                 {
-                    savedMuteDelay = PostActionDelay;
+                    if (oldOp == AudioOps.MUTE) savedMuteDelay = PostActionDelay;
                     // With no saved volume delay a 50 ms default is used.
                     PostActionDelay = (savedVolDelay == -1 ? 50 : savedVolDelay);
                 }

@@ -61,12 +61,14 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
             } set 
             {
                 // Move and click operations keep separate post-action delays. Switching type saves
-                // the current delay and brings back the one stored for the other type. Moves
-                // default to 0 and clicks to DEFAULT_MOUSE_CLICK_DELAY the first time.
+                // the current delay and brings back the one stored for the other type; switching
+                // within a type keeps the delay. Moves default to 0 and clicks to
+                // DEFAULT_MOUSE_CLICK_DELAY the first time.
                 if (mouseOp == value) return;
                 
+                bool wasMove = mouseOp >= MouseOps.MOVE_LEFT && mouseOp <= MouseOps.MOVE_DOWN, wasNone = mouseOp == MouseOps.NONE;
                 mouseOp = value;
-                if (autoUpdateDelay) 
+                if (autoUpdateDelay && (wasNone || wasMove != (mouseOp >= MouseOps.MOVE_LEFT && mouseOp <= MouseOps.MOVE_DOWN))) 
                 {
                     if (mouseOp == MouseOps.MOVE_LEFT || mouseOp == MouseOps.MOVE_RIGHT || mouseOp == MouseOps.MOVE_UP || mouseOp == MouseOps.MOVE_DOWN)
                     {

@@ -38,7 +38,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
             // A failed start is only traced, so the mapping keeps working and no exception reaches
             // the caller.
             try {
-                Process.Start(pStart);
+                Process.Start(pStart)?.Dispose();
                 string startMsg = "Starting process '" + ExeFileName + " " + ExeArgs + "'.";
                 Trace.WriteLineIf(actionTraceSwitch.TraceInfo, startMsg, actionTraceCategory);
             } catch (Exception ex) {

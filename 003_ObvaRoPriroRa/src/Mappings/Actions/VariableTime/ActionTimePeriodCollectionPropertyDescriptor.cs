@@ -26,6 +26,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime {
 
         public override string Description {
             get {
+                if (index >= collection.Count) return base.Description;
                 ActionTimePeriod a = collection[index];
                 return String.Format("If the button press is from {0}ms to {1}ms, then the action {2} will take place.", a.StartTime, a.EndTime, a.Action);
             }
@@ -43,7 +44,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime {
 
         public override object GetValue(object component) {
             // Returns null once the index is past the end, e.g. after items are removed.
-            // Description and PropertyType still index the collection directly.
+            // Description and PropertyType then fall back to the base text and the item type.
             if (index >= collection.Count) return null;
             return collection[index];
         }
@@ -54,7 +55,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime {
 
         public override Type PropertyType {
             get {
-                return collection[index].GetType();
+                return index < collection.Count ? collection[index].GetType() : typeof(ActionTimePeriod);
             }
         }
 

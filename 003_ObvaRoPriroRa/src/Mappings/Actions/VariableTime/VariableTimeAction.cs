@@ -131,8 +131,8 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
             {
                 return false;
             }
-            // The time-period collections are compared with ==, so two separate collections are
-            // never equal here, even with the same contents.
+            // The time-period collections are compared with their own ==, which compares their
+            // periods in order.
             return (base.Equals(obj) && EndOfButtonPressTimeout == ca.EndOfButtonPressTimeout &&
                     ActionTimePeriods == ca.ActionTimePeriods);
         }
@@ -141,11 +141,12 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
         {
             // Strict comparisons let periods share an edge. For example, 0–100 and 100–200 pass
             // the check, even though a time of exactly 100 matches both and the first one listed
-            // wins.
+            // wins. Two identical periods overlap.
             Func<ActionTimePeriod, ActionTimePeriod, bool> isOverlapping =
                 (period1, period2) =>
                     (period1.StartTime > period2.StartTime) && (period1.StartTime < period2.EndTime) ||
-                    ((period1.EndTime > period2.StartTime) && (period1.EndTime < period2.EndTime));
+                    ((period1.EndTime > period2.StartTime) && (period1.EndTime < period2.EndTime)) ||
+                    ((period1.StartTime == period2.StartTime) && (period1.EndTime == period2.EndTime));
 
             // Check for overlaps.
             ActionTimePeriodCollection col = action.ActionTimePeriods;
