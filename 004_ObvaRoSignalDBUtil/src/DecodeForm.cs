@@ -36,7 +36,7 @@ namespace ObvaRo.SignalDBUtil
           // A failure to open the log file is reported but construction goes on; logOut stays null
           // and DecoderLogEnabled is left unchanged.
           this.logOut = new System.IO.StreamWriter(Options.OptionValues.DecoderOutputLogFile);
-          avDeviceDB.DecoderLogOutput = (System.IO.TextWriter) this.logOut;
+          avDeviceDB.DecoderLogOutput = this.logOut;
           avDeviceDB.DecoderLogEnabled = true;
         }
         catch (Exception ex)
@@ -71,8 +71,8 @@ namespace ObvaRo.SignalDBUtil
       if (sigData.Length <= length)
         return;
       byte[] destinationArray = new byte[length + 1];
-      Array.Copy((Array) sigData, 0, (Array) destinationArray, 0, length);
-      destinationArray[length] = (byte) 127;
+      Array.Copy(sigData, 0, destinationArray, 0, length);
+      destinationArray[length] = 127;
       sig.SigData = destinationArray;
     }
 
@@ -112,7 +112,7 @@ namespace ObvaRo.SignalDBUtil
       this.outputTextBox.Text = "";
       this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
       this.ClientSize = new System.Drawing.Size(584, 310);
-      this.Controls.Add((Control) this.outputTextBox);
+      this.Controls.Add(this.outputTextBox);
       this.Icon = (System.Drawing.Icon) componentResourceManager.GetObject("$this.Icon");
       this.Name = "DecodeForm";
       this.Text = "Decode Results";
@@ -146,7 +146,7 @@ namespace ObvaRo.SignalDBUtil
       }
       catch (Exception ex)
       {
-        int num = (int) MessageBox.Show("Unable to start signal input: " + ex.Message, "Signal DB Utility Error", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+        MessageBox.Show("Unable to start signal input: " + ex.Message, "Signal DB Utility Error", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
       }
     }
 
@@ -176,19 +176,19 @@ namespace ObvaRo.SignalDBUtil
     /// </summary>
     public void RCSignalDataIn(object sender, EventArgs e)
     {
-      string str1 = !(this.rr3 is ObvaRoX) ? "RR3" : "RRX";
-      string str2 = string.Format("{0} ({1}): ", (object) str1, (object) this.rr3.LocationInformation.Name);
+      string deviceType = !(this.rr3 is ObvaRoX) ? "RR3" : "RRX";
+      string prefix = string.Format("{0} ({1}): ", deviceType, this.rr3.LocationInformation.Name);
       SignalEventArgs signalEventArgs = e as SignalEventArgs;
       if (signalEventArgs == null)
       {
-        this.PrintText(str2 + "Unknown event type.\n");
+        this.PrintText(prefix + "Unknown event type.\n");
       }
       else
       {
         switch (signalEventArgs.Action)
         {
           case SignalEventAction.ACQUISITION_TIMEOUT:
-            this.PrintText(str2 + "Error during RC detector input: " + signalEventArgs.Exception.Message + "\n");
+            this.PrintText(prefix + "Error during RC detector input: " + signalEventArgs.Exception.Message + "\n");
             break;
           case SignalEventAction.IR_SIGNAL_RECEIVED:
             if (this.avDeviceDB != null)
@@ -198,18 +198,18 @@ namespace ObvaRo.SignalDBUtil
                 SignalKey signalKey = this.avDeviceDB.DecodeSignal((IRPacket) signalEventArgs.ModulatedSignal);
                 ModulatedSignal modulatedSignal = signalEventArgs.ModulatedSignal;
                 // The trailing number is the byte length of the received signal data.
-                this.PrintText(str2 + "Input RC signal: " + (object) signalKey + " (" + (object) modulatedSignal.SigData.Length + ")\n");
+                this.PrintText(prefix + "Input RC signal: " + signalKey + " (" + modulatedSignal.SigData.Length + ")\n");
                 break;
               }
               catch (Exception ex)
               {
-                this.PrintText(str2 + "Error during signal decoding: " + ex.Message + "\n" + ex.StackTrace + "\n");
+                this.PrintText(prefix + "Error during signal decoding: " + ex.Message + "\n" + ex.StackTrace + "\n");
                 break;
               }
             }
             else
             {
-              this.PrintText(str2 + "Input RC signal: \n");
+              this.PrintText(prefix + "Input RC signal: \n");
               break;
             }
           // UEI and Pronto signals are ignored without output.
@@ -217,7 +217,7 @@ namespace ObvaRo.SignalDBUtil
           case SignalEventAction.PRONTO_SIGNAL_RECEIVED:
             break;
           default:
-            this.PrintText(str2 + "Unknown return\n");
+            this.PrintText(prefix + "Unknown return\n");
             break;
         }
       }
@@ -225,13 +225,13 @@ namespace ObvaRo.SignalDBUtil
 
     protected void PrintText(string msg)
     {
-      string str = string.Format("[{0:HH:mm:ss}] {1}", (object) DateTime.Now, (object) msg);
+      string str = string.Format("[{0:HH:mm:ss}] {1}", DateTime.Now, msg);
       // AppendText is invoked on the UI thread when called from another thread; Invoke blocks
       // until it has run.
       if (this.outputTextBox.InvokeRequired)
       {
         DecodeForm.OutputTextCallback method = new DecodeForm.OutputTextCallback(this.outputTextBox.AppendText);
-        this.outputTextBox.Invoke((Delegate) method, new object[1]
+        this.outputTextBox.Invoke(method, new object[1]
         {
           str
         });
@@ -243,7 +243,7 @@ namespace ObvaRo.SignalDBUtil
     private void SignalViewDialogClosing(object sender, System.ComponentModel.CancelEventArgs e)
     {
       this.sigViewDialog.Closing -= new System.ComponentModel.CancelEventHandler(this.SignalViewDialogClosing);
-      this.sigViewDialog = (SignalViewerDialog) null;
+      this.sigViewDialog = null;
       if (this.avDeviceDB != null)
         this.avDeviceDB.DecoderLogEnabled = false;
       // The log file is closed when the viewer dialog closes, and again harmlessly when the form is

@@ -34,7 +34,7 @@ namespace ObvaRo.SignalDBUtil
         using (StreamReader reader = new StreamReader(OptionValues.LastFile))
           avDeviceDB = (AVDeviceDB) new XmlSerializer(typeof (AVDeviceDB)).Deserialize(reader);
       }
-      LocationInfo[] found = OptionValues.IncludeIrNetBoxInSearch ? RRUtil.FindRedRats() : RRUtil.FindRedRats((LocationInfo.ObvaRoType) 292);
+      LocationInfo[] found = OptionValues.IncludeIrNetBoxInSearch ? RRUtil.FindRedRats() : RRUtil.FindRedRats(LocationInfo.ObvaRoType.RR3 | LocationInfo.ObvaRoType.XMOS_USB | LocationInfo.ObvaRoType.RRX);
       IObvaRo3 rr3 = found.Select(li => li.GetObvaRo()).Select(rr => rr is ObvaRoXUsbDevice ? ObvaRoX.GetInstance((ObvaRoXUsbDevice) rr) : rr).OfType<IObvaRo3>().FirstOrDefault();
       return new DecodeForm(rr3, avDeviceDB);
     }
