@@ -80,8 +80,8 @@ namespace ObvaRo.PriroRa {
         public void SendKeyPress(ushort keyCode, ushort[] modifiers)
         {
             this.SendKeyDown(keyCode, modifiers);
-            // The constant's value is 10, so this pauses 10 ms between key down and key up.
-            System.Threading.Thread.Sleep(Win32.APPCOMMAND_VOLUME_UP);
+            // Pauses 10 ms between key down and key up.
+            System.Threading.Thread.Sleep(10);
             this.SendKeyUp(keyCode, modifiers);
         }
 
@@ -108,13 +108,13 @@ namespace ObvaRo.PriroRa {
         }
 
         public void SendCommand(CommandType cmdType, ushort keyCode) {
-            // Flag 0x0002 is KEYEVENTF_KEYUP. Zero means a key press.
+            // No flag means a key press.
             KEYBDINPUT kb = new KEYBDINPUT() {
                     wVk = keyCode,
                     wScan = 0,
                     time = 0,
                     dwExtraInfo = (System.IntPtr)GetMessageExtraInfo(),
-                    dwFlags = (cmdType == CommandType.KEY_RELEASE) ? 0x0002U : 0x00U
+                    dwFlags = (cmdType == CommandType.KEY_RELEASE) ? (uint)KEYEVENTF_KEYUP : 0U
             };
             // The struct must match the native INPUT size: 28 bytes for 32-bit, 40 for 64-bit,
             // where the union starts at offset 8 after alignment.

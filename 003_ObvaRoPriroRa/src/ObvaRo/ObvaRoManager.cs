@@ -68,7 +68,7 @@ namespace ObvaRo.PriroRa.ObvaRo {
                 // When network box search is off, a lookup-free search runs synchronously with a
                 // fixed type mask.
                 if (!this.priroRa.Options.DoIrNetBoxSearch) {
-                    RRUtil.FindRedRats((LocationInfo.ObvaRoType)292); // do lookup-free search
+                    RRUtil.FindRedRats(LocationInfo.ObvaRoType.RR3 | LocationInfo.ObvaRoType.XMOS_USB | LocationInfo.ObvaRoType.RRX); // do lookup-free search
                     this.HaveDoneSearch = true;
                 } else {
                     // The lookup runs on a background thread while the modal dialog blocks this

@@ -12,7 +12,7 @@ namespace ObvaRo.PriroRa.Options
         
         protected const string postActionDelayName = "PostActionDelay";
         protected ConfigValue postActionDelayRK;
-        protected int postActionDelayDefaultValue = 50;
+        protected int postActionDelayDefaultValue = Mappings.Actions.Action.DEFAULT_POST_ACTION_DELAY;
         protected int postActionDelay;
 
         protected const string startupEnableName = "StartEnabled";
@@ -33,7 +33,7 @@ namespace ObvaRo.PriroRa.Options
         //default is 30
         protected const string mouseMaxSpeedName = "MouseMaxSpeed";
         protected ConfigValue mouseMaxSpeedRK;
-        protected int mouseMaxSpeedDefaultValue = 30;
+        protected int mouseMaxSpeedDefaultValue = Mappings.Actions.MouseAction.DEFAULT_MOUSE_MAX_SPEED;
         protected int mouseMaxSpeed;
 
         //if true, set RR params

@@ -564,8 +564,7 @@ namespace ObvaRo.PriroRa.Options
         {
             try
             {
-                double a = Convert.ToDouble(mplTextBox.Text);
-                minPauseValSave = a;
+                minPauseValSave = Convert.ToDouble(mplTextBox.Text);
             }
             catch (Exception ex)
             {
@@ -580,8 +579,7 @@ namespace ObvaRo.PriroRa.Options
         {
             try
             {
-                double a = Convert.ToDouble(lmdTextBox.Text);
-                lengthDeltaValSave = a;
+                lengthDeltaValSave = Convert.ToDouble(lmdTextBox.Text);
             }
             catch (Exception ex)
             {
@@ -595,8 +593,7 @@ namespace ObvaRo.PriroRa.Options
         {
             try
             {
-                int a = Convert.ToInt32(mnlTextBox.Text);
-                maxLengthsValSave = a;
+                maxLengthsValSave = Convert.ToInt32(mnlTextBox.Text);
             }
             catch (Exception ex)
             {

@@ -16,7 +16,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions
         /// Two one-shot timers: the repeat timer re-arms itself with a shrinking period, and the
         /// timeout timer is pushed back on each press until presses stop.
         /// </summary>
-        private readonly TimerCallback timoutDelegate;
+        private readonly TimerCallback timeoutDelegate;
         private readonly Timer timeoutTimer;
         private readonly TimerCallback repeatDelegate;
         private readonly Timer repeatTimer;
@@ -28,7 +28,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions
 
         private int repeatPeriod;
 
-        private bool repeatTimerRuning;
+        private bool repeatTimerRunning;
 
         /// <summary>
         /// Default constructor.
@@ -44,8 +44,8 @@ namespace ObvaRo.PriroRa.Mappings.Actions
             EndOfButtonPressTimeout = 100;
 
             // Set up the timers
-            timoutDelegate = new TimerCallback(DoActionOnTimeout);
-            timeoutTimer = new Timer(timoutDelegate, null, Timeout.Infinite, Timeout.Infinite);
+            timeoutDelegate = new TimerCallback(DoActionOnTimeout);
+            timeoutTimer = new Timer(timeoutDelegate, null, Timeout.Infinite, Timeout.Infinite);
             repeatDelegate = new TimerCallback(DoRepeat);
             repeatTimer = new Timer(repeatDelegate, null, Timeout.Infinite, Timeout.Infinite);
         }
@@ -89,13 +89,13 @@ namespace ObvaRo.PriroRa.Mappings.Actions
             // presses only extend the timeout.
             lock (actionLock)
             {
-                if (!repeatTimerRuning)
+                if (!repeatTimerRunning)
                 {
                     // Start repeat timer.
                     repeatPeriod = InitialRepeatPeriod;
                     // The first repeat comes one full initial period after the immediate action.
                     repeatTimer.Change(repeatPeriod, Timeout.Infinite);
-                    repeatTimerRuning = true;
+                    repeatTimerRunning = true;
 
                     // Do the action once on button press to show responsiveness first time round.
                     if (Action != null)
@@ -117,7 +117,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions
         {
             lock (actionLock)
             {
-                if (!repeatTimerRuning)
+                if (!repeatTimerRunning)
                 {
                     return;
                 }
@@ -155,7 +155,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions
             {
                 // Stop repeat timer.
                 repeatTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                repeatTimerRuning = false;
+                repeatTimerRunning = false;
             }
         }
 
@@ -196,7 +196,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions
             {
                 return false;
             }
-            // Sub-actions are compared by reference with ==, not by value.
+            // Sub-actions are compared with ==, which compares their settings.
             return base.Equals(obj) && Action == action.Action
                 && InitialRepeatPeriod == action.InitialRepeatPeriod
                 && MinimumRepeatPeriod == action.MinimumRepeatPeriod

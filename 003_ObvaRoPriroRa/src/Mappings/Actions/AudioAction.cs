@@ -121,8 +121,8 @@ namespace ObvaRo.PriroRa.Mappings.Actions
                 else if (oldOp == AudioOps.MUTE || oldOp == AudioOps.NONE)
                 {
                     if (oldOp == AudioOps.MUTE) savedMuteDelay = PostActionDelay;
-                    // With no saved volume delay a 50 ms default is used.
-                    PostActionDelay = (savedVolDelay == -1 ? 50 : savedVolDelay);
+                    // With no saved volume delay the default post action delay is used.
+                    PostActionDelay = (savedVolDelay == -1 ? DEFAULT_POST_ACTION_DELAY : savedVolDelay);
                 }
             }
         }
@@ -136,17 +136,17 @@ namespace ObvaRo.PriroRa.Mappings.Actions
             ushort[] modifiers = new ushort[3]; // none so far
 
             // Get key code.
-            AudioKeyCodes onOff;
+            AudioKeyCodes keyCode;
             switch (audioOp)
             {
                 case AudioOps.VOL_UP:
-                    onOff = AudioKeyCodes.VK_VOLUME_UP;
+                    keyCode = AudioKeyCodes.VK_VOLUME_UP;
                     break;
                 case AudioOps.VOL_DOWN:
-                    onOff = AudioKeyCodes.VK_VOLUME_DOWN;
+                    keyCode = AudioKeyCodes.VK_VOLUME_DOWN;
                     break;
                 case AudioOps.MUTE:
-                    onOff = AudioKeyCodes.VK_VOLUME_MUTE;
+                    keyCode = AudioKeyCodes.VK_VOLUME_MUTE;
                     break;
                 // NONE, or any other value, sends nothing.
                 default:
@@ -155,7 +155,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions
 
             // Send key.
             win32 = new Win32();
-            win32.SendKeyPress((byte)onOff, modifiers);
+            win32.SendKeyPress((byte)keyCode, modifiers);
         }
 
         /// <summary>

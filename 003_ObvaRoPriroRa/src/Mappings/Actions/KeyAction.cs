@@ -212,7 +212,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
         /// its value.
         /// </summary>
         protected void RemoveDuplicate(int dest, int src) {
-            if (modifiers[dest] == modifiers[src] && (ushort)(modifiers[src]) != 0x00) modifiers[src] = Modifier.NONE;
+            if (modifiers[dest] == modifiers[src] && modifiers[src] != Modifier.NONE) modifiers[src] = Modifier.NONE;
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
         /// as NONE.
         /// </summary>
         protected void ShiftOne(int dest, int src) {
-            if ((ushort)(modifiers[dest]) == 0x00 && (ushort)(modifiers[src]) != 0x00) {
+            if (modifiers[dest] == Modifier.NONE && modifiers[src] != Modifier.NONE) {
                 modifiers[dest] = modifiers[src];
                 modifiers[src] = Modifier.NONE;
             }
@@ -233,16 +233,16 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
         public string KeyModifierString() {
             StringBuilder sb = new StringBuilder();
             bool differentiator = false;
-            if ((ushort)KeyModifier != 0x00) {
+            if (KeyModifier != Modifier.NONE) {
                 sb.Append(KeyModifier);
                 differentiator = true;
             }
-            if ((ushort)KeyModifier_2 != 0x00) {
+            if (KeyModifier_2 != Modifier.NONE) {
                 if (differentiator) sb.Append("+");
                 sb.Append(KeyModifier_2);
                 differentiator = true;
             }
-            if ((ushort)KeyModifier_3 != 0x00) {
+            if (KeyModifier_3 != Modifier.NONE) {
                 if (differentiator) sb.Append("+");
                 sb.Append(KeyModifier_3);
                 differentiator = true;

@@ -30,9 +30,9 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
 
         static MouseAction() {
             timerDelegate = new TimerCallback(AccelTimeout);
-            // A one-shot timer (period -1). Each move pushes it back, so lastMove is forgotten
+            // A one-shot timer (no period). Each move pushes it back, so lastMove is forgotten
             // only after accelTimeout ms without a move.
-            accelTimer = new Timer(timerDelegate, null, accelTimeout, -1);
+            accelTimer = new Timer(timerDelegate, null, accelTimeout, Timeout.Infinite);
         }
 
         public MouseAction() {
@@ -125,7 +125,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
             } else {
                 stepSize = DEFAULT_STEP_SIZE;
             }
-            accelTimer.Change(accelTimeout, -1);
+            accelTimer.Change(accelTimeout, Timeout.Infinite);
             switch (direction)
             {
                 case MouseOps.MOVE_LEFT:
@@ -158,7 +158,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
         /// </summary>
         protected static void AccelTimeout(object state) {
             lastMove = MouseOps.NONE;
-            accelTimer.Change(accelTimeout, -1);
+            accelTimer.Change(accelTimeout, Timeout.Infinite);
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
         /// acceleration.
         /// </summary>
         public static void SetMouseAccleration(int newAccel) {
-            mouseAccelFactor = 1.0 + (((double)newAccel) / 100.0);
+            mouseAccelFactor = 1.0 + newAccel / 100.0;
         }
 
         public static void SetMouseMaxSpeed(int newMaxSpeed) {

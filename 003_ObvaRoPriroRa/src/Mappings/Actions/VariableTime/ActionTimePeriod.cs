@@ -141,7 +141,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
             // re-armed.
             return new ActionTimePeriod
             {
-                Action = Action == null ? null : (Action)Action.Clone(),
+                Action = Action == null ? null : Action.Clone(),
                 EndTime = this.EndTime,
                 StartTime = this.StartTime,
                 DoWhilePressed = this.DoWhilePressed,

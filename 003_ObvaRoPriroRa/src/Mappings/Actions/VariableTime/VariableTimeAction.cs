@@ -13,7 +13,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
         public VariableTimeAction()
         {
             timerDelegate = new TimerCallback(DoActionOnTimeout);
-            timeoutTimer = new Timer(timerDelegate, null, -1, -1);
+            timeoutTimer = new Timer(timerDelegate, null, Timeout.Infinite, Timeout.Infinite);
             actionTimePeriodCollection = new ActionTimePeriodCollection();
             actionTimePeriodCollection.RefreshPropertyGrid += HandleRefreshPropertyGrid;
             EndOfButtonPressTimeout = 100;
@@ -49,7 +49,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
 
         private DateTime timerStartTime;
 
-        private bool timerRuning;
+        private bool timerRunning;
 
         private readonly TimerCallback timerDelegate;
 
@@ -65,22 +65,22 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
             // Each button-down event pushes the end-of-press timeout back, so the timer fires only
             // once no event has arrived for EndOfButtonPressTimeout ms. With 100 ms, repeats every
             // 50 ms keep one press alive.
-            timeoutTimer.Change(EndOfButtonPressTimeout, -1);
+            timeoutTimer.Change(EndOfButtonPressTimeout, Timeout.Infinite);
             // The first event of a press records its start time and resets the one-shot state of
             // every period, so each press begins fresh.
-            if (!timerRuning)
+            if (!timerRunning)
             {
                 timerStartTime = DateTime.Now;
-                timerRuning = true;
+                timerRunning = true;
                 actionTimePeriodCollection.ResetOneShot();
             }
             double time = (DateTime.Now - timerStartTime).TotalMilliseconds;
             // The first period whose inclusive range holds the elapsed time is chosen. A time that
             // falls in no period runs nothing.
-            ActionTimePeriod obj = actionTimePeriodCollection.FirstOrDefault(a => (a.StartTime <= time) && (a.EndTime >= time));
-            if ((obj != null) && obj.DoWhilePressed)
+            ActionTimePeriod period = actionTimePeriodCollection.FirstOrDefault(a => (a.StartTime <= time) && (a.EndTime >= time));
+            if ((period != null) && period.DoWhilePressed)
             {
-                obj.DoSubAction();
+                period.DoSubAction();
             }
         }
 
@@ -92,12 +92,12 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
         private void DoActionOnTimeout(object state)
         {
             // Clearing the flag first means the next button-down event starts a new press.
-            timerRuning = false;
+            timerRunning = false;
             double time = (DateTime.Now - timerStartTime).TotalMilliseconds;
-            ActionTimePeriod obj = actionTimePeriodCollection.FirstOrDefault(a => (a.StartTime <= time) && (a.EndTime >= time));
-            if (obj != null)
+            ActionTimePeriod period = actionTimePeriodCollection.FirstOrDefault(a => (a.StartTime <= time) && (a.EndTime >= time));
+            if (period != null)
             {
-                obj.DoSubAction();
+                period.DoSubAction();
             }
         }
 
@@ -112,7 +112,7 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
 
         public override Action Clone()
         {
-            VariableTimeAction clone = new VariableTimeAction
+            return new VariableTimeAction
             {
                 AutoRepeatAction = AutoRepeatAction,
                 AutoUpdateDelay = AutoUpdateDelay,
@@ -120,8 +120,6 @@ namespace ObvaRo.PriroRa.Mappings.Actions.VariableTime
                 EndOfButtonPressTimeout = EndOfButtonPressTimeout,
                 ActionTimePeriods = (ActionTimePeriodCollection) ActionTimePeriods.Clone(),
             };
-
-            return clone;
         }
 
         public override bool Equals(object obj)
