@@ -34,8 +34,7 @@ namespace ObvaRo.FlashLib
 
             using (FirmwareService.FirmwareService ftFlash = FirmwareServiceFactory.CreateFirmwareService(locInfo, moduleTarget))
             {
-                var flshInfo = ftFlash.GetFlashInfo();
-                return flshInfo;
+                return ftFlash.GetFlashInfo();
             }
         }
 
@@ -135,7 +134,7 @@ namespace ObvaRo.FlashLib
             var fileFullName = fileFullNameZip.Replace(".zip", "");
         
             long totalFileSize = 0;
-            var flag = false;
+            var sizeRead = false;
             string err = "";
             try
             {
@@ -146,7 +145,7 @@ namespace ObvaRo.FlashLib
 
                     totalFileSize = GetFileSize(image) + GetFileSize(webData);
 
-                    flag = true;
+                    sizeRead = true;
                 }
             }
             catch (Exception ex)
@@ -157,7 +156,7 @@ namespace ObvaRo.FlashLib
             {
                 if (File.Exists(fileFullName))
                     File.Delete(fileFullName);
-                if (!flag)
+                if (!sizeRead)
                     throw new Exception(err);
             }
             return totalFileSize;

@@ -60,12 +60,12 @@ namespace ObvaRo.FlashLib
                 }
                 if (writeProgress != null)
                 {
-                    writeProgress((int)100*(total - recs.Count) / total);
+                    writeProgress(100 * (total - recs.Count) / total);
                 }
 
                 res = client.Write(NativeMessageType.NM_WRITE_AREA, outData).Status;
 
-                if (res != 0)
+                if (res != NativeConstants.ERR_NONE)
                 {
                     throw new Exception(string.Format("Write failed. (Status={0})", res));
                 }
@@ -190,13 +190,13 @@ namespace ObvaRo.FlashLib
 
             for (int i = 0; i < recs.Count; i++)
             {
-                UInt16 tmpaddr = (UInt16)((recs[i].addr[0] << (byte)8) + recs[i].addr[1]);
+                UInt16 address = (UInt16)((recs[i].addr[0] << 8) + recs[i].addr[1]);
 
                 if ((recs[i].recordType == 0) && (recs[i + 1].recordType == 0))
                 {
-                    UInt16 tmpNaddr = (UInt16)((recs[i + 1].addr[0] << (byte)8) + recs[i + 1].addr[1]);
+                    UInt16 nextAddress = (UInt16)((recs[i + 1].addr[0] << 8) + recs[i + 1].addr[1]);
 
-                    if ((tmpNaddr == (tmpaddr + recs[i].len)) && ((tmpaddr/0x8000) == (tmpNaddr/0x8000)))
+                    if ((nextAddress == (address + recs[i].len)) && ((address/0x8000) == (nextAddress/0x8000)))
                     {
                         IntelRecord rec = new IntelRecord();
                         rec.addr = recs[i].addr;

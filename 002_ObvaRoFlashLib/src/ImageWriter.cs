@@ -31,7 +31,7 @@ namespace ObvaRo.FlashLib
       {
          var data = new byte[stream.Length];
          ReadAll(stream, data);
-         Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Data size: 0x" + data.Length.ToString("X"), "FLASHLIB-COMMAND");
+         Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Data size: 0x" + data.Length.ToString("X"), FlashLibDefs.flashLibTraceCategory);
 
          var result = client.Write(NativeMessageType.WriteWebData);
 
@@ -79,7 +79,7 @@ namespace ObvaRo.FlashLib
       {
          var data = new byte[stream.Length];
          ReadAll(stream, data);
-         Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Data size: 0x" + data.Length.ToString("X"), "FLASHLIB-COMMAND");
+         Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Data size: 0x" + data.Length.ToString("X"), FlashLibDefs.flashLibTraceCategory);
 
          int index = 0;
          int bytesRemaining = data.Length;
@@ -114,7 +114,7 @@ namespace ObvaRo.FlashLib
       {
          var image = new byte[stream.Length];
          ReadAll(stream, image);
-         Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Firmware size: 0x" + image.Length.ToString("X"), "FLASHLIB-COMMAND");
+         Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Firmware size: 0x" + image.Length.ToString("X"), FlashLibDefs.flashLibTraceCategory);
 
          var data = BitConverter.GetBytes(imageNumber);
          data = data.Concat(BitConverter.GetBytes(image.Length)).ToArray();
@@ -187,7 +187,7 @@ namespace ObvaRo.FlashLib
          // below.
          if (data.Length > 0x2000)
          {
-            Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceWarning, "Warning - Extra data at end of source ignored.", "FLASHLIB-COMMAND");
+            Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceWarning, "Warning - Extra data at end of source ignored.", FlashLibDefs.flashLibTraceCategory);
          }
          var length = BitConverter.GetBytes(data.Length);
          var result = client.Write(NativeMessageType.WriteConfigurationCreate, length);
@@ -227,7 +227,7 @@ namespace ObvaRo.FlashLib
 
          byte[] data = new byte[stream.Length];
          ReadAll(stream, data);
-         Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, string.Format("Data size: {0}.", data.Length), "FLASHLIB-COMMAND");
+         Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, string.Format("Data size: {0}.", data.Length), FlashLibDefs.flashLibTraceCategory);
 
          // The whole payload goes in one message, so it is limited to 1384 bytes.
          if (data.Length > 1384)
@@ -240,7 +240,7 @@ namespace ObvaRo.FlashLib
          // Success is judged against the SystemConfig result set, not Message.
          if (result.Status == (int)FlashLibResult.SystemConfig.Success)
          {
-            Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Writing successful.", "FLASHLIB-COMMAND");
+            Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceInfo, "Writing successful.", FlashLibDefs.flashLibTraceCategory);
          }
          else
          {

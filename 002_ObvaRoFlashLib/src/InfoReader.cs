@@ -48,7 +48,7 @@ namespace ObvaRo.FlashLib
             byte[] data = results.Data;
             if (results.Status != (int)Message.Success)
             {
-               Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceError, string.Format("Failure whilst reading: {0}", results.Status), "FLASHLIB-COMMAND");
+               Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceError, string.Format("Failure whilst reading: {0}", results.Status), FlashLibDefs.flashLibTraceCategory);
                // A failed read returns null instead of throwing, so callers must check for it.
                return null;
             }

@@ -62,8 +62,7 @@ namespace ObvaRo.FlashLib.FirmwareService
       {
          this.VerifyConnection();
          var result = this.client.Write(NativeMessageType.EraseEntry, BitConverter.GetBytes(imageNumber));
-         // Success here is tested against the literal status 1, not a named result.
-         return result.Status == 1;
+         return result.Status == (int)FlashLibResult.Message.Success;
       }
 
       public void ReadConfig(Stream stream, bool formatted = true)
@@ -128,13 +127,13 @@ namespace ObvaRo.FlashLib.FirmwareService
                case (int)NativeMessageType.EchoString:
                   if (BitConverter.ToInt32(result.Data, 0) == testValue + 1)
                   {
-                     System.Diagnostics.Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceVerbose, "Firmware echo verified.", "FLASHLIB-COMMAND");
+                     System.Diagnostics.Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceVerbose, "Firmware echo verified.", FlashLibDefs.flashLibTraceCategory);
                      return;
                   }
                   break;
                case (int)FlashLibResult.Message.EchoNotSupported:
                   // If the microcontroller doesn't support echo, just assume it's the correct device.
-                  System.Diagnostics.Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceWarning, "Firmware echo assumed (possibly old factory image).", "FLASHLIB-COMMAND");
+                  System.Diagnostics.Trace.WriteLineIf(FlashLibDefs.flashLibSwitch.TraceWarning, "Firmware echo assumed (possibly old factory image).", FlashLibDefs.flashLibTraceCategory);
                   return;
             }
          }

@@ -29,7 +29,7 @@ namespace ObvaRo.FlashLib.Flash
          }
          sb.Append(string.Format("  Capacity: {0} bytes.\n", this.FlashSize));
          // Ids that are not defined in FlashIds are shown under the manufacturer-specific name.
-         string flashType = global::System.Enum.GetName(typeof(FlashLibDefs.FlashIds), this.FlashId) ?? global::System.Enum.GetName(typeof(FlashLibDefs.FlashIds), FlashLibDefs.FlashIds.fiManufacturerSpecific);
+         string flashType = System.Enum.GetName(typeof(FlashLibDefs.FlashIds), this.FlashId) ?? System.Enum.GetName(typeof(FlashLibDefs.FlashIds), FlashLibDefs.FlashIds.fiManufacturerSpecific);
          sb.Append(string.Format("  Type: '{0}' ({1}).\n", flashType, this.FlashId));
          if (this.FlashInfoData != null)
          {
