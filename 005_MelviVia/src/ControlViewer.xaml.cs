@@ -124,13 +124,13 @@ namespace MelviVia
         {
             // The path is relative to the process working directory, which is not always the
             // executable's folder.
-            string curDir = Path.GetFullPath(Path.Combine(Directory.GetCurrentDirectory()));
-            string redratscript = curDir + "\\Installers\\";
+            string curDir = Directory.GetCurrentDirectory();
+            string installerFolder = curDir + "\\Installers\\";
 
             try
             {
                 // This starts the program.
-                using (Process myProcess = Process.Start(redratscript + "InstallObvaRoDriver.exe"))
+                using (Process myProcess = Process.Start(installerFolder + "InstallObvaRoDriver.exe"))
                 {
                     // This blocks the UI thread until the driver installer exits.
                     myProcess?.WaitForExit();
