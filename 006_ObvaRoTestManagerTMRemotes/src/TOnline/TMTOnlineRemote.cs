@@ -33,7 +33,7 @@ namespace ObvaRo.TestManager.TMRemotes.TOnline
             // positions on the background image, so a different scale would misplace them.
             parent.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             parent.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("$this.BackgroundImage")));
-            parent.ClientSize = Size; ;
+            parent.ClientSize = Size;
             parent.Text = "T-Online Remote Control";
             parent.ResumeLayout(false);
 
@@ -114,7 +114,7 @@ namespace ObvaRo.TestManager.TMRemotes.TOnline
             // so on, and GraphicsPath joins consecutive figures. The straight sides come from the
             // gaps between curves, for example from (161, 779) up to (161, 8).
             gp = new GraphicsPath();
-            var point1 = new[]
+            var bottomLeftCurve = new[]
              {
                 new Point(1, 779),
                 new Point(1, 780),
@@ -134,7 +134,7 @@ namespace ObvaRo.TestManager.TMRemotes.TOnline
                 new Point(80, 800)
              };
 
-            var point2 = new Point[]
+            var bottomRightCurve = new Point[]
              {
                 new Point(80, 800),
                 new Point(92, 799),
@@ -153,7 +153,7 @@ namespace ObvaRo.TestManager.TMRemotes.TOnline
                 new Point(161, 779),
              };
 
-            var point3 = new Point[]
+            var topRightCurve = new Point[]
              {
                  new Point(161, 8),
                  new Point(160, 7),
@@ -164,7 +164,7 @@ namespace ObvaRo.TestManager.TMRemotes.TOnline
                  new Point(80, 0)
              };
 
-            var point4 = new Point[]
+            var topLeftCurve = new Point[]
              {        
                  new Point(80, 0),
                  new Point(20, 1),
@@ -175,10 +175,10 @@ namespace ObvaRo.TestManager.TMRemotes.TOnline
                  new Point(1, 8)
              };
 
-            gp.AddCurve(point1);
-            gp.AddCurve(point2);
-            gp.AddCurve(point3);
-            gp.AddCurve(point4);
+            gp.AddCurve(bottomLeftCurve);
+            gp.AddCurve(bottomRightCurve);
+            gp.AddCurve(topRightCurve);
+            gp.AddCurve(topLeftCurve);
 
             // Color.Empty here means no colour key is used. The window shape comes only from the
             // region.
