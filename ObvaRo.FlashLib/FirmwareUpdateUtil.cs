@@ -40,11 +40,10 @@ namespace ObvaRo.FlashLib
 
         public static OpenFileDialog OpenFirmwareFileDialog(ProductDescriptor.ProductId productId, bool isSecondary, string extension)
         {
-            var ofd = new OpenFileDialog()
+            return new OpenFileDialog()
             {
                 Filter = string.Format("Zip {0} Files|{1}.*.{2}.zip", extension.ToUpper(), GetFilePrefix(productId, isSecondary), extension)
             };
-            return ofd;
         }
         
         private static string GetFilePrefix(ProductDescriptor.ProductId productId, bool isSecondary)

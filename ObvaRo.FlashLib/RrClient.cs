@@ -176,8 +176,7 @@ namespace ObvaRo.FlashLib
          else
          {
             var result = this.flashLibDevice.SendNativeCommand(command, data, true);
-            var status = result.nativeMsgType;
-            response = new NResponse { Status = status, Data = result.data };
+            response = new NResponse { Status = result.nativeMsgType, Data = result.data };
          }
          // Only module failures set Error; its low byte is shown as a module status name.
          if (response.Error != 0)
