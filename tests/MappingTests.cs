@@ -165,6 +165,8 @@ namespace ObvaRo.Tests
             };
             for (int i = 0; i < actions.Length; i++)
                 Learnt(set, "TV", "B" + i, actions[i], (byte)i);
+            // An action made as the editor makes it keeps the delay given to it, not its kind's default.
+            Learnt(set, "TV", "Edited", new MouseAction { AutoUpdateDelay = true, MouseOperation = MouseAction.MouseOps.MOVE_UP, PostActionDelay = 20 }, 0x7F);
             set.AddMapping(new XMP1Mapping(1, 2, XMP1SignalKey.KeyModifier.ALT) { Action = new KeyAction() });
 
             var file = Path.Combine(Folder, "mappings.xml");
@@ -175,6 +177,7 @@ namespace ObvaRo.Tests
             Assert.Equal("Set", loaded.DefaultMappingSet);
             Assert.Equal("TV", back.Application);
             Assert.Equal(actions, back.Mappings.Take(actions.Length).Select(m => m.Action));
+            Assert.Equal(20, back.Mappings[actions.Length].Action.PostActionDelay);
             Assert.Equal("2 <ALT>", back.Mappings.Last().RemoteButton);
             Assert.Equal(new byte[] { 1, 2 }, ((ModulatedSignal)loaded.GetMacro("M").Signals[0]).SigData);
             Assert.Same(back.Mappings[3].Action, back.GetMappingAction(back.SignalDB.DecodeSignal(Signal(null, 3))));

@@ -331,6 +331,18 @@ namespace ObvaRo.Tests
                 Click(form, "Edit action...");
                 Assert.True(keptOpen);
                 Assert.Equal(AudioAction.DEFAULT_MUTE_DELAY, form.DefaultMappingSet.Mappings.Single().Action.PostActionDelay);
+
+                // A saved action, reopened, still switches its delay.
+                Map(form, "Volume", "0E0E", new AudioAction { AudioControlAction = AudioAction.AudioOps.VOL_UP });
+                form.Controls.OfType<ListView>().Single().Items[0].Selected = false;
+                form.Controls.OfType<ListView>().Single().Items[1].Selected = true;
+                WhenShown<ActionEditor>(editor =>
+                {
+                    ((AudioAction)editor.EditedAction).AudioControlAction = AudioAction.AudioOps.MUTE;
+                    ((Button)editor.AcceptButton).PerformClick();
+                });
+                Click(form, "Edit action...");
+                Assert.Equal(AudioAction.DEFAULT_MUTE_DELAY, form.DefaultMappingSet.Mappings[1].Action.PostActionDelay);
             });
         }
 

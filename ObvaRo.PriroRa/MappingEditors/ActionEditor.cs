@@ -49,7 +49,10 @@ namespace ObvaRo.PriroRa.MappingEditors
                 action.RefreshPropertyGrid -= RefreshGrid;
             action = newAction;
             if (action != null)
+            {
+                action.AutoUpdateDelay = true;
                 action.RefreshPropertyGrid += RefreshGrid;
+            }
             propertyGrid.SelectedObject = action;
         }
 
@@ -60,7 +63,6 @@ namespace ObvaRo.PriroRa.MappingEditors
                 return;
             var newAction = (Action)Activator.CreateInstance(type);
             newAction.PostActionDelay = PriroRaForm.Instance.Options.PostActionDelay;
-            newAction.AutoUpdateDelay = true;
             SetAction(newAction);
         }
 

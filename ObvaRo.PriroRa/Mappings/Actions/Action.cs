@@ -60,7 +60,11 @@ namespace ObvaRo.PriroRa.Mappings.Actions {
             "the repeat isn't always recognized, but setting this option to true will cause this action to be repeated. Ensure that the PostActionDelay value is short enough.")]
         public bool AutoRepeatAction { get; set; }
 
+        /// <summary>
+        /// Set by the action editor. Not saved: a load sets the delay first, and the switch would replace it.
+        /// </summary>
         [System.ComponentModel.Browsable(false)]
+        [XmlIgnore]
         public bool AutoUpdateDelay {
             get {
                 return autoUpdateDelay;
