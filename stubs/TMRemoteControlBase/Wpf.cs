@@ -40,11 +40,6 @@ namespace ObvaRo.TestManager.TMRemoteControlBase.Wpf
             ((UIElement)element).AddHandler(SignalOutputEvent, handler);
         }
 
-        public static void RemoveSignalOutputHandler(DependencyObject element, RoutedEventHandler handler)
-        {
-            ((UIElement)element).RemoveHandler(SignalOutputEvent, handler);
-        }
-
         public string SignalName { get; set; }
 
         protected override void OnClick()

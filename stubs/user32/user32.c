@@ -48,9 +48,3 @@ void mouse_event(int flags, int dx, int dy, int data, void *extra)
 }
 
 int GetMessageExtraInfo(void) { return 0; }
-
-/* There are no windows to find: no window, no foreground window, no owner, no answer. */
-int FindWindow(const char *class_name, const char *window_name) { return 0; }
-int GetForegroundWindow(void) { return 0; }
-int GetWindow(int window, unsigned command) { return 0; }
-int SendMessage(int window, unsigned message, int wparam, int lparam) { return 0; }
